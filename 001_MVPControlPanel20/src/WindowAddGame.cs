@@ -6,7 +6,6 @@ using common;
 using GuiLogic;
 using MessageBox = System.Windows.Forms.MessageBox;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
-using MessageBoxIcon = MVPControlPanel20.CustomMessageBox.MessageBoxIcon;
 
 namespace MVPControlPanel20
 {

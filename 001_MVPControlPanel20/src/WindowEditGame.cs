@@ -7,7 +7,6 @@ using common;
 using Microsoft.Win32;
 using MessageBox = System.Windows.Forms.MessageBox;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
-using MessageBoxIcon = MVPControlPanel20.CustomMessageBox.MessageBoxIcon;
 
 namespace MVPControlPanel20
 {

@@ -4,7 +4,16 @@ namespace common
 	{
 		e_rm_IMode,
 		e_rm_DMode,
-		e_rm_unknown
+		e_rm_unknown,
+		e_rm_iGpu = e_rm_IMode,
+		INTEGRATED_MODE = e_rm_IMode,
+		IGPU_RENDER_MODE = e_rm_IMode,
+		e_rm_dGpu = e_rm_DMode,
+		DISCRETE_MODE = e_rm_DMode,
+		DGPU_RENDER_MODE = e_rm_DMode,
+		D_MODE = e_rm_DMode,
+		e_rm_auto = e_rm_unknown,
+		ERenderModeDefault = e_rm_unknown
 	}
 
 	namespace Custom_enums
@@ -22,14 +31,18 @@ namespace common
 			e_dm_motherBoard,
 			e_dm_discrete,
 			e_dm_fixed,
-			e_dm_unknown
+			e_dm_unknown,
+			e_dm_inActive,
+			e_dm_lostMonitor
 		};
 		public enum ERenderingGpu
 		{
 			e_r_Integrated,
 			e_r_Discrete,
 			e_r_unknown,
-			e_r_max_value
+			e_r_max_value,
+			igpu = e_r_Integrated,
+			dgpu = e_r_Discrete
 		}
 		public enum ESystemGpuConfiguration
 		{
@@ -63,6 +76,17 @@ namespace common
 			e_ls_disabled = Constants.ZERO,
 			e_ls_not_activated = Constants.ONE,
 			e_ls_activated = Constants.TWO,
+			e_ls_noInternetConnection,
+			e_ls_successfull = e_ls_activated,
+			LICENSE_VALID = e_ls_activated,
+			NOT_EXPIRED = e_ls_activated,
+			TRIAL_VALID = e_ls_not_activated,
+			EXPIRED = e_ls_not_activated,
+			e_ls_notExist = e_ls_disabled,
+			NONE = e_ls_disabled,
+			in_valid = e_ls_disabled,
+			LICENSE_INVALID = e_ls_disabled,
+			UNKNOWN = e_ls_unknown,
 		}
 
 		public enum gpu_index

@@ -5,8 +5,19 @@ namespace common
 {
     public class UpdateFile
     {
-        public enum EPostAction { Nothing, Run, RunSetupInBackground }
-        public enum ERootFolder { AppData, Temp }
+        public enum EPostAction
+        {
+            Nothing, Run, RunSetupInBackground,
+            e_pa_none = Nothing,
+            e_startingBinary = Run, e_pa_openFileExplorer = Run,
+            e_unzipToFolder = RunSetupInBackground, e_pa_install = RunSetupInBackground
+        }
+        public enum ERootFolder
+        {
+            AppData, Temp,
+            e_positivePath = AppData, localBelrirelUser = AppData,
+            e_tempDir = Temp, temp = Temp
+        }
         public string DownloadPath { get; set; }
         public EPostAction PostAction { get; set; }
         public ERootFolder SaveInRootFolder { get; set; }

@@ -11,7 +11,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Security.Cryptography.X509Certificates;
 using System.Drawing;
-using GuiCommon.Source.Utils;
 
 namespace common
 {
