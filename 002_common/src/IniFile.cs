@@ -118,7 +118,7 @@ namespace common
             {
                 // The length excludes the final terminator, so dropping one more character removes
                 // the double-null ending before the split.
-                string[] tmp = Marshal.PtrToStringAuto(ptr, valLength - 1).Split('\0');
+                string[] tmp = Marshal.PtrToStringUni(ptr, valLength - 1).Split('\0');
 
                 kvPairs = tmp;
             }

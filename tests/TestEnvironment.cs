@@ -1,0 +1,87 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using common;
+
+namespace Tests
+{
+    /// <summary>
+    /// Sets up, once per test run, what Windows and the installer give the program: USERPROFILE,
+    /// PROGRAMDATA and the installer stand-in's registry value, icons and default config files.
+    /// HOME and MONO_REGISTRY_PATH come from test.runsettings, so the registry is the run's own.
+    /// </summary>
+    public static class TestEnvironment
+    {
+        private static bool s_installed;
+        public static string RepositoryRoot { get; private set; }
+        public static string Root { get; private set; }
+        public static string InstallDirectory { get; private set; }
+        public static string UserDirectory { get; private set; }
+
+        public static void EnsureInstalled([CallerFilePath] string callerFile = "")
+        {
+            if (s_installed)
+            {
+                return;
+            }
+            RepositoryRoot = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(callerFile), ".."));
+            Root = Path.GetDirectoryName(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"));
+            foreach (string folder in new[] { "registry", "home", "user", "programdata", "install" })
+            {
+                string path = Path.Combine(Root, folder);
+                if (Directory.Exists(path))
+                {
+                    Directory.Delete(path, true);
+                }
+            }
+            Environment.SetEnvironmentVariable("USERPROFILE", Path.Combine(Root, "user"));
+            Environment.SetEnvironmentVariable("PROGRAMDATA", Path.Combine(Root, "programdata"));
+            InstallDirectory = Path.Combine(Root, "install");
+            Run("bash", Path.Combine(RepositoryRoot, "stubs", "install.sh") + " " + InstallDirectory);
+            UserDirectory = Path.Combine(Root, "user", "synozo");
+            FailOnMessageBox();
+            s_installed = true;
+        }
+
+        /// <summary>
+        /// A message box nobody expects would wait for a click forever; it fails the test instead.
+        /// </summary>
+        public static void FailOnMessageBox()
+        {
+            MessageBoxWrapper.setShowMessageBoxFunc((texts, buttons) => { throw new InvalidOperationException(texts.Caption + ": " + texts.Text); });
+        }
+
+        /// <summary>
+        /// Starts the user's settings again from the installed defaults.
+        /// </summary>
+        public static void ResetSettings()
+        {
+            EnsureInstalled();
+            if (Directory.Exists(UserDirectory))
+            {
+                foreach (string file in Directory.GetFiles(UserDirectory))
+                {
+                    File.Delete(file);
+                }
+            }
+            ConfigData.copyConfigFilesToUserProfile(false);
+            ConfigData.LoadDataFromFiles();
+        }
+
+        public static int Run(string program, string arguments)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(program, arguments) { UseShellExecute = false };
+            using (Process process = Process.Start(info))
+            {
+                process.WaitForExit();
+                return process.ExitCode;
+            }
+        }
+
+        public static string UserFile(string name)
+        {
+            return Path.Combine(UserDirectory, name);
+        }
+    }
+}
