@@ -14,6 +14,12 @@ namespace common
         /// </summary>
         public static Func<string, string> GetDynamicResource = null;
 
+        /// <summary>
+        /// Set by isCorrectNumOfGpus: the driver reports fewer than two GPUs, so the product cannot
+        /// switch between them.
+        /// </summary>
+        public static bool onlyOneGPU = false;
+
         public static string parseBool(bool value)
         {
             return value ? "1" : "0";
@@ -84,6 +90,27 @@ namespace common
             return name.Length > ".exe".Length &&
                 name.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) &&
                 name.IndexOfAny(s_invalidFileNameChars) == -1;
+        }
+
+        /// <summary>
+        /// The product needs an integrated and a discrete GPU; sets onlyOneGPU from the driver's
+        /// GPU count.
+        /// </summary>
+        public static bool isCorrectNumOfGpus(string productName)
+        {
+            uint gpuCount = NativeMethods.GUI_getGpuNum();
+            onlyOneGPU = gpuCount < 2;
+            Logger.Instance.write(productName + ": " + gpuCount + " GPUs found");
+            return !onlyOneGPU;
+        }
+
+        /// <summary>
+        /// The settings files name the rendering GPU "I" (integrated) or "D" (discrete, also the
+        /// default).
+        /// </summary>
+        public static string GpuConfigToModeString(Custom_enums.ERenderingGpu gpu)
+        {
+            return (gpu == Custom_enums.ERenderingGpu.e_r_Integrated) ? "I" : ConfigData.c_defaultRenderingGpu;
         }
 
         /// <summary>
