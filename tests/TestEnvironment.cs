@@ -2,7 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using common;
+using GuiLogic;
 
 namespace Tests
 {
@@ -57,6 +59,13 @@ namespace Tests
         /// </summary>
         public static void ResetSettings()
         {
+            ClearUserSettings();
+            ConfigData.copyConfigFilesToUserProfile(false);
+            ConfigData.LoadDataFromFiles();
+        }
+
+        private static void ClearUserSettings()
+        {
             EnsureInstalled();
             if (Directory.Exists(UserDirectory))
             {
@@ -65,8 +74,29 @@ namespace Tests
                     File.Delete(file);
                 }
             }
+        }
+
+        /// <summary>
+        /// Starts GuiLogic.Main the way the window does (callbacks first, then Main.Instance), once
+        /// per run, and waits until the activation worker's first check has gone through. Each
+        /// call starts the settings again from the defaults.
+        /// </summary>
+        public static Main StartMain()
+        {
+            ClearUserSettings();
+            Main.setCallBacks((title, text) => { }, msg => { }, () => { }, states => { },
+                (texts, buttons) => { throw new InvalidOperationException(texts.Caption + ": " + texts.Text); },
+                key => key);
+            Main main = Main.Instance;
+            for (int i = 0; i < 100 && main.LastActivationString == null; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Thread.Sleep(500);
+            ClearUserSettings();
             ConfigData.copyConfigFilesToUserProfile(false);
-            ConfigData.LoadDataFromFiles();
+            main.loadConfigurationFiles();
+            return main;
         }
 
         public static int Run(string program, string arguments)

@@ -185,6 +185,7 @@ namespace common
                     m_activationKey = utils.getActivationKeyFromBackupFile();
 
                 }
+                baseRegistryKey.Close();
                 #endregion tries to activate on BackupFile if BelrirelCleaner restarted Handling
                 actRes = NativeMethods.forceActivate(m_activationKey);
 
@@ -530,6 +531,7 @@ namespace common
                         baseRegistryKey.DeleteValue(c_dayMark_Regkey, false);
                     }
                 }
+                baseRegistryKey.Close();
             }
             catch (Exception) 
             {

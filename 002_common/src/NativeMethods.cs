@@ -123,6 +123,8 @@ namespace common
         [DllImport(c_servicesDll)]
         public static extern void SendBadActivationInfo(string userInfo);
         [DllImport(c_servicesDll)]
+        public static extern bool SendInfo(string userInfo);
+        [DllImport(c_servicesDll)]
         public static extern void LoggerRegisterInServiceDll(dLogger logger);
 
         [DllImport(c_servicesDll, EntryPoint = "getCurrentLicenseDisplayText")]

@@ -151,7 +151,7 @@ namespace GuiLogic
 
         public common.PartialUpdateChecker.EShouldUpdate checkForUpdate()
         {
-            if (CheckForInternetConnection())
+            if (common.utils.CheckForInternetConnection())
             {
                 return common.PartialUpdateChecker.checkForUpdate();
             }

@@ -10,6 +10,7 @@ using Microsoft.Win32;
 using System.Windows.Forms;
 
 using common;
+using Custom_enums = common.Custom_enums;
 
 namespace GuiLogic
 {

@@ -88,6 +88,7 @@ int GetDayCount(void) { return 0; }
 int LicenseExpiration(void) { return 0; }
 int isEligible(const char *userInfo, const char *reserved) { (void)userInfo; (void)reserved; return 0; }
 void SendBadActivationInfo(const char *userInfo) { (void)userInfo; log_message("SendBadActivationInfo received"); }
+int SendInfo(const char *userInfo) { (void)userInfo; log_message("SendInfo received"); return 1; }
 void LoggerRegisterInServiceDll(logger_func logger) { s_logger = logger; log_message("logger registered"); }
 
 void getCurrentLicenseDisplayText(int status, char *text, int textSize, char *toolTip, int toolTipSize)
