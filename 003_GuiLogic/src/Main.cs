@@ -43,16 +43,26 @@ namespace GuiLogic
         public delegate void SetSwUpdateCallbacksFunc(System.Action<string, int> onDownloadProgress, 
                                                       System.Action onDownloadComplete);
 
-        public enum EProblemMsg {e_pm_noProblem = 0x0, e_pm_only1GPU = 0x1, e_pm_SLIisOn = 0x2, e_pm_licenseDisabled = 0x4 }
-        public enum EGameError {e_ge_successfull = 0, e_ge_exactNameAlreadyExists, e_ge_friendlyNameAlreadyExists, e_ge_exactNameIsInvalid, e_ge_friendlyNameIsInvalid, e_ge_unknownError}
+        public enum EProblemMsg {e_pm_noProblem = 0x0, e_pm_only1GPU = 0x1, e_pm_SLIisOn = 0x2, e_pm_licenseDisabled = 0x4,
+            PM_OK = e_pm_noProblem, NO_PROBLEM = e_pm_noProblem, VIRTU_DISABLED = e_pm_licenseDisabled, WRONG_GPU_CONFIG = e_pm_only1GPU }
+        public enum EGameError {e_ge_successfull = 0, e_ge_exactNameAlreadyExists, e_ge_friendlyNameAlreadyExists, e_ge_exactNameIsInvalid, e_ge_friendlyNameIsInvalid, e_ge_unknownError,
+            OK = e_ge_successfull, APP_EXISTS = e_ge_exactNameAlreadyExists, APP_FRIENDLY_EXISTS = e_ge_friendlyNameAlreadyExists,
+            APP_EXACT_INVALID = e_ge_exactNameIsInvalid, APP_FRIENDLY_INVALID = e_ge_friendlyNameIsInvalid}
         public enum Elanguages { e_l_english = 0, e_l_traditionalChinese, e_l_simplifiedChinese, e_l_japanese, e_l_french, e_l_german, e_l_russian, e_l_spanish};
-        public enum EIconState {e_is_show = 0, e_is_showForAShortTime, e_is_hide};
-        public enum EIconLocation {e_il_upperLeft = 0, e_il_upperRight, e_il_lowerLeft, e_il_lowerRight};
+        public enum EIconState {e_is_show = 0, e_is_showForAShortTime, e_is_hide,
+            show = e_is_show, EIS_SHOW = e_is_show, show_few = e_is_showForAShortTime, EIS_SHOW_FEW = e_is_showForAShortTime, hide = e_is_hide, EIS_HIDE = e_is_hide};
+        public enum EIconLocation {e_il_upperLeft = 0, e_il_upperRight, e_il_lowerLeft, e_il_lowerRight,
+            upLeft = e_il_upperLeft, EIL_UL = e_il_upperLeft, upRight = e_il_upperRight, EIL_UR = e_il_upperRight,
+            bottomLeft = e_il_lowerLeft, EIL_LL = e_il_lowerLeft, bottomRight = e_il_lowerRight, EIL_LR = e_il_lowerRight};
         public enum EActivateStatus { e_as_keyValidationError, e_as_userInfoInvalid, e_as_dontWaitForServer, e_as_NoInternet, e_as_waitForServer }
         public enum ZerowattFeatureStatus { e_ok, e_displayConnectFailed, e_usbFail,e_setZeroWattOff }
-        public enum DownloadCompletionStatusEnum { e_fullUpdateDonwloadCompletedSuccess, e_partialUpdateDonwloadCompletedSuccess, e_downloadError, e_noUpdate, e_noInternetConnection, e_downloadAborted}
+        public enum DownloadCompletionStatusEnum { e_fullUpdateDonwloadCompletedSuccess, e_partialUpdateDonwloadCompletedSuccess, e_downloadError, e_noUpdate, e_noInternetConnection, e_downloadAborted,
+            Success = e_fullUpdateDonwloadCompletedSuccess, PartialSuccess = e_partialUpdateDonwloadCompletedSuccess, Error = e_downloadError,
+            NoUpdate = e_noUpdate, NoInternetConnection = e_noInternetConnection, CancelCompleted = e_downloadAborted}
         
-        public enum EConnectivityBitFlag { e_cbf_notConnected = 0x0, e_cbf_monitor = 0x1, e_cbf_iGpu = 0x2, e_cbf_dGpu = 0x4, e_cbf_iGpuToMonitor = 0x8, e_cbf_dGpuToMonitor = 0x10, e_cbf_dGpuToiGpu = 0x20 }
+        public enum EConnectivityBitFlag { e_cbf_notConnected = 0x0, e_cbf_monitor = 0x1, e_cbf_iGpu = 0x2, e_cbf_dGpu = 0x4, e_cbf_iGpuToMonitor = 0x8, e_cbf_dGpuToMonitor = 0x10, e_cbf_dGpuToiGpu = 0x20,
+            MONITOR_ENABLED_IGPU = e_cbf_iGpu, MONITOR_ENABLED_DGPU = e_cbf_dGpu, MONITOR_CONNECTED_IGPU_COMP = e_cbf_iGpuToMonitor,
+            MONITOR_CONNECTED_DGPU_COMP = e_cbf_dGpuToMonitor, MONITOR_CONNECTED_IGPU_DGPU = e_cbf_dGpuToiGpu }
 
         
         
@@ -874,9 +884,8 @@ namespace GuiLogic
         }
 
         /// <summary>
-        /// Returns the index of the first item that the new game sorts before. When the new game
-        /// sorts after every item, the index is pulled back to Count-1. It is then inserted before
-        /// the last item rather than appended. With an empty list, the result is -1.
+        /// Returns the index of the first item that the new game sorts before, or Count when it
+        /// sorts after every item.
         /// </summary>
         int placeToInsertGame(GameItem newGame)
         {
@@ -887,11 +896,6 @@ namespace GuiLogic
                 {
                     break;
                 }
-            }
-            // With Count 4 and no item greater, indexToInsert becomes 4 and then 3.
-            if (indexToInsert == _gamesItems.Count)
-            {
-                indexToInsert--;
             }
             return indexToInsert;
         }
