@@ -42,6 +42,7 @@ namespace Tests
             InstallDirectory = Path.Combine(Root, "install");
             Run("bash", Path.Combine(RepositoryRoot, "stubs", "install.sh") + " " + InstallDirectory);
             UserDirectory = Path.Combine(Root, "user", "synozo");
+            utils.setRegistryString(PartialUpdateChecker.c_updateServerUrl_RegKey, UpdateServer.UnreachableAddress());
             FailOnMessageBox();
             s_installed = true;
         }
@@ -101,12 +102,24 @@ namespace Tests
 
         public static int Run(string program, string arguments)
         {
-            ProcessStartInfo info = new ProcessStartInfo(program, arguments) { UseShellExecute = false };
-            using (Process process = Process.Start(info))
+            using (Process process = Start(program, arguments))
             {
                 process.WaitForExit();
                 return process.ExitCode;
             }
+        }
+
+        public static Process Start(string program, string arguments)
+        {
+            return Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false });
+        }
+
+        /// <summary>
+        /// Starts the updater as its users do: mono VeltaLin.exe with the given arguments.
+        /// </summary>
+        public static Process StartUpdater(string arguments)
+        {
+            return Start("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VeltaLin.exe") + " " + arguments);
         }
 
         public static string UserFile(string name)

@@ -316,7 +316,7 @@ namespace VeltaLin
             PartialUpdateChecker.StartRegMonitoring(EH);
 
             double timeToNextCheck = PartialUpdateChecker.getNextTimeToCheckForUpdateInSecs();
-            timedBGW_updateChecker = new timedBGWorker(dowork, runWorkcompleted, timeToNextCheck);
+            timedBGW_updateChecker = new timedBGWorker(dowork, runWorkcompleted, timeToNextCheck * 1000);
 
 
             // "checknow" as the second argument sets the key after monitoring has started, so the

@@ -1,0 +1,95 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.Threading;
+using common;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Tests
+{
+    public class UpdaterTests
+    {
+        public UpdaterTests()
+        {
+            TestEnvironment.EnsureInstalled();
+        }
+
+        [Fact]
+        public void TheServersDocumentDecidesBetweenFullPartialAndNoUpdate()
+        {
+            using (new UpdateServer())
+            {
+                PartialUpdateChecker.getServerUrl("mvp");
+                Assert.Equal(PartialUpdateChecker.EShouldUpdate.FullUpdate, PartialUpdateChecker.checkForUpdate());
+                Assert.Single(PartialUpdateChecker.s_lastFileList);
+
+                PartialUpdateChecker.getServerUrl("mvp2");
+                Assert.Equal(PartialUpdateChecker.EShouldUpdate.PartialUpdate, PartialUpdateChecker.checkForUpdate());
+                Assert.Equal(2, PartialUpdateChecker.s_lastFileList.Count);
+                Assert.Equal(UpdateFile.EPostAction.Nothing, PartialUpdateChecker.s_lastFileList[0].PostAction);
+
+                PartialUpdateChecker.getServerUrl("green");
+                Assert.Equal(PartialUpdateChecker.EShouldUpdate.NoNeedToUpdate, PartialUpdateChecker.checkForUpdate());
+            }
+            PartialUpdateChecker.getServerUrl("mvp");
+            Assert.Equal(PartialUpdateChecker.EShouldUpdate.ConnectionError, PartialUpdateChecker.checkForUpdate());
+        }
+
+        [Fact]
+        public void CheckNowSchedulesTheNextCheckByItsResult()
+        {
+            using (new UpdateServer())
+            {
+                Assert.InRange(HoursToNextCheckAfterCheckNow("mvp"), 23.9, 24.1);
+                Assert.InRange(HoursToNextCheckAfterCheckNow("virtu"), 7 * 24 - 0.1, 7 * 24 + 0.1);
+            }
+            Assert.InRange(HoursToNextCheckAfterCheckNow("mvp"), 0.9, 1.1);
+        }
+
+        [Fact]
+        public void AnUnknownProductEndsTheUpdaterWithMinusOne()
+        {
+            using (Process updater = TestEnvironment.StartUpdater("office"))
+            {
+                Assert.True(updater.WaitForExit(30000));
+                Assert.Equal(-1 & 0xFF, updater.ExitCode);
+            }
+        }
+
+        /// <summary>
+        /// Runs "VeltaLin.exe product checknow" with no check scheduled yet and returns how far
+        /// ahead it schedules the next check once the requested one is done.
+        /// </summary>
+        private static double HoursToNextCheckAfterCheckNow(string product)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(GeneralData.c_BelrirelDriver_RegPath))
+            {
+                key.DeleteValue(PartialUpdateChecker.c_timeToCheckUpdate_RegKey, false);
+            }
+            using (Process updater = TestEnvironment.StartUpdater(product + " checknow"))
+            {
+                try
+                {
+                    for (int i = 0; i < 300; i++)
+                    {
+                        Thread.Sleep(100);
+                        string next = utils.getRegistryString(PartialUpdateChecker.c_timeToCheckUpdate_RegKey);
+                        double hours = (next == null) ? 0 : (DateTime.ParseExact(next, PartialUpdateChecker.c_dateTimeFormat, CultureInfo.InvariantCulture) - DateTime.Now).TotalHours;
+                        if (hours > 0.5)
+                        {
+                            Assert.False(PartialUpdateChecker.getCheckUpdateNowKey());
+                            return hours;
+                        }
+                    }
+                    return 0;
+                }
+                finally
+                {
+                    updater.Kill();
+                    updater.WaitForExit();
+                }
+            }
+        }
+    }
+}
