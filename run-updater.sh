@@ -26,4 +26,4 @@ fi
 
 display=()
 if [ -z "${DISPLAY:-}" ]; then display=(xvfb-run -a); fi
-"${display[@]}" mono "$root/004_VeltaLin/bin/Debug/net48/VeltaLin.exe" "$@"
+"${display[@]}" mono "$run/install/VeltaLin.exe" "$@"

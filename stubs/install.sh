@@ -4,6 +4,7 @@
 #    Mono's registry store under $MONO_REGISTRY_PATH);
 #  - the install folder gets the tray icons (blank placeholders) and, unless --no-power is given,
 #    the BelrirelGPM.dll marker whose presence turns the power feature on;
+#  - the install folder gets the updater (the VeltaLin build, when there is one);
 #  - %PROGRAMDATA%\Lucidlogix receives the default config files.
 # Usage: MONO_REGISTRY_PATH=... PROGRAMDATA=... stubs/install.sh <install folder> [--no-power]
 set -euo pipefail
@@ -20,6 +21,11 @@ for product in on off; do
 done
 if [ "${2:-}" != "--no-power" ]; then
     touch "$install_dir/BelrirelGPM.dll"
+fi
+
+updater_build="$here/../004_VeltaLin/bin/${CONFIGURATION:-Debug}/net48"
+if [ -d "$updater_build" ]; then
+    cp -r "$updater_build/." "$install_dir/"
 fi
 
 key_dir="$MONO_REGISTRY_PATH/LocalMachine/software/synozo/belrireldriver"

@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Windows.Forms;
 using common;
 using GuiLogic;
 
@@ -100,6 +102,69 @@ namespace Tests
             return main;
         }
 
+        /// <summary>
+        /// The running updaters. Mono names every process it hosts "mono-sgen", so they are found
+        /// by their command line.
+        /// </summary>
+        public static Process[] UpdaterProcesses()
+        {
+            return Directory.GetDirectories("/proc")
+                .Where(dir => File.Exists(Path.Combine(dir, "cmdline")) && ReadOrEmpty(Path.Combine(dir, "cmdline")).Contains("VeltaLin.exe"))
+                .Select(dir => Process.GetProcessById(int.Parse(Path.GetFileName(dir))))
+                .ToArray();
+        }
+
+        public static void KillUpdaters()
+        {
+            foreach (Process updater in UpdaterProcesses())
+            {
+                updater.Kill();
+                updater.WaitForExit();
+            }
+        }
+
+        private static string ReadOrEmpty(string file)
+        {
+            try
+            {
+                return File.ReadAllText(file);
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
+
+        /// <summary>
+        /// Puts the installer's default config files back into ProgramData (an update replaces
+        /// them).
+        /// </summary>
+        public static void ReinstallDefaults()
+        {
+            string machineDirectory = Path.Combine(Root, "programdata", "Lucidlogix");
+            foreach (string file in Directory.GetFiles(Path.Combine(RepositoryRoot, "002_common", "config")))
+            {
+                File.Copy(file, Path.Combine(machineDirectory, Path.GetFileName(file)), true);
+            }
+        }
+
+        /// <summary>
+        /// Waits for the condition, handling this thread's window messages meanwhile.
+        /// </summary>
+        public static bool WaitFor(Func<bool> condition, int timeoutMs = 20000)
+        {
+            for (int waited = 0; waited < timeoutMs; waited += 50)
+            {
+                Application.DoEvents();
+                if (condition())
+                {
+                    return true;
+                }
+                Thread.Sleep(50);
+            }
+            return condition();
+        }
+
         public static int Run(string program, string arguments)
         {
             using (Process process = Start(program, arguments))
@@ -115,11 +180,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// Starts the updater as its users do: mono VeltaLin.exe with the given arguments.
+        /// Starts the installed updater with the given arguments, as the control panel starts it
+        /// (Mono runs the .exe and names the process after it).
         /// </summary>
         public static Process StartUpdater(string arguments)
         {
-            return Start("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VeltaLin.exe") + " " + arguments);
+            return Start(Path.Combine(InstallDirectory, "VeltaLin.exe"), arguments);
         }
 
         public static string UserFile(string name)

@@ -17,6 +17,7 @@ namespace Tests
         private readonly string m_root = Path.Combine(TestEnvironment.RepositoryRoot, "stubs", "update-server");
 
         public string Address { get; private set; }
+        public int RequestCount { get; private set; }
 
         public UpdateServer()
         {
@@ -57,6 +58,7 @@ namespace Tests
                 {
                     return;
                 }
+                RequestCount++;
                 string file = Path.Combine(m_root, context.Request.Url.AbsolutePath.TrimStart('/'));
                 if (File.Exists(file))
                 {

@@ -181,6 +181,30 @@ namespace common
         }
 
         /// <summary>
+        /// Makes sure restartGui holds a value ("0" when unset) before a download may set it.
+        /// </summary>
+        public static void checkRestartGUIRegKeyOK()
+        {
+            if (getRegistryString(GeneralData.c_restartGui) == null)
+            {
+                setRegistryBoolean(GeneralData.c_restartGui, false);
+            }
+        }
+
+        /// <summary>
+        /// The "never check for updates" choice the updater reads (PartialUpdateChecker).
+        /// </summary>
+        public static void setNeverCheckForUpdate(bool neverCheck)
+        {
+            setRegistryBoolean(GeneralData.c_neverCheckForUpdates, neverCheck);
+        }
+
+        public static bool getNeverCheckForUpdate()
+        {
+            return getRegistryBoolean(GeneralData.c_neverCheckForUpdates);
+        }
+
+        /// <summary>
         /// Connects to the vendor's server (PartialUpdateChecker.getServerAddress).
         /// </summary>
         public static bool CheckForInternetConnection()
@@ -219,7 +243,7 @@ namespace common
             }
             try
             {
-                Process.Start(GeneralData.m_installDirectory + @"\VeltaLin.exe", "mvp 2 " + Process.GetCurrentProcess().ProcessName);
+                Process.Start(Path.Combine(GeneralData.m_installDirectory, "VeltaLin.exe"), "mvp 2 " + Process.GetCurrentProcess().ProcessName);
             }
             catch (Exception e)
             {

@@ -42,6 +42,10 @@ namespace GuiLogic
         {
             if (e.Error != null)
             {
+                if (!m_downloadCancelled)
+                {
+                    m_latestSwUpdateDownloadStatus = Main.DownloadCompletionStatusEnum.e_downloadError;
+                }
                 if (m_downloadCompleteFunc != null)
                 {
                     m_downloadCompleteFunc();

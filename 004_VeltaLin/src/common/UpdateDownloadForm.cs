@@ -337,7 +337,7 @@ namespace common
         /// </summary>
         private void setNeverCheckForUpdate(bool value)
         {
-            RegistryKey rkey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\SynoZo\\MiviFen", RegistryKeyPermissionCheck.ReadWriteSubTree);
+            RegistryKey rkey = Registry.CurrentUser.CreateSubKey(GeneralData.c_BelrirelDriver_RegPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
             rkey.SetValue("neverCheckForUpdates", utils.parseBool(value));
             rkey.Close();
         }
