@@ -39,12 +39,12 @@ namespace Tests
         [Fact]
         public void CheckNowSchedulesTheNextCheckByItsResult()
         {
-            using (new UpdateServer())
+            using (UpdateServer server = new UpdateServer())
             {
-                Assert.InRange(HoursToNextCheckAfterCheckNow("mvp"), 23.9, 24.1);
-                Assert.InRange(HoursToNextCheckAfterCheckNow("virtu"), 7 * 24 - 0.1, 7 * 24 + 0.1);
+                Assert.InRange(HoursToNextCheckAfterCheckNow("mvp", server.Address), 23.9, 24.1);
+                Assert.InRange(HoursToNextCheckAfterCheckNow("virtu", server.Address), 7 * 24 - 0.1, 7 * 24 + 0.1);
             }
-            Assert.InRange(HoursToNextCheckAfterCheckNow("mvp"), 0.9, 1.1);
+            Assert.InRange(HoursToNextCheckAfterCheckNow("mvp", UpdateServer.UnreachableAddress()), 0.9, 1.1);
         }
 
         [Fact]
@@ -58,14 +58,16 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs "VeltaLin.exe product checknow" with no check scheduled yet and returns how far
-        /// ahead it schedules the next check once the requested one is done.
+        /// Runs "VeltaLin.exe product checknow" against the server with no check scheduled yet and
+        /// returns how far ahead it schedules the next check once the requested one is done.
         /// </summary>
-        private static double HoursToNextCheckAfterCheckNow(string product)
+        private static double HoursToNextCheckAfterCheckNow(string product, string serverAddress)
         {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(GeneralData.c_BelrirelDriver_RegPath))
             {
                 key.DeleteValue(PartialUpdateChecker.c_timeToCheckUpdate_RegKey, false);
+                key.SetValue(PartialUpdateChecker.c_updateServerUrl_RegKey, serverAddress);
+                key.SetValue(GeneralData.c_restartGui, utils.parseBool(false));
             }
             using (Process updater = TestEnvironment.StartUpdater(product + " checknow"))
             {
@@ -86,6 +88,7 @@ namespace Tests
                 }
                 finally
                 {
+                    Thread.Sleep(1000); // lets the updater finish writing the registry before it is killed
                     updater.Kill();
                     updater.WaitForExit();
                 }
