@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Threading;
+using Microsoft.Win32;
 using common;
 using common.Custom_enums;
 using GuiLogic;
@@ -113,6 +115,63 @@ namespace Tests
 
             Assert.Equal(1, updateWindows);
             Assert.False(utils.getRegistryBoolean(GeneralData.c_periodicUpdateCheckExpired));
+        }
+
+        [Fact]
+        public void RestoreToDefaultDropsTheUsersChangesAndGames()
+        {
+            m_main.setInGameIconState(Main.EIconState.e_is_hide);
+            m_main.addGame(new GameItem("mine.exe", "Mine", ERenderMode.e_rm_dGpu, false, true));
+
+            m_main.restoreToDefault();
+
+            Assert.Equal(Main.EIconState.e_is_show, m_main.getInGameIconState());
+            Assert.Equal(3, m_main.getGamesList().Count);
+            Assert.DoesNotContain("Mine", File.ReadAllText(TestEnvironment.UserFile(GeneralData.c_localUserSettingsXML)));
+        }
+
+        [Fact]
+        public void ResettingTheWarningsShowsEverySuppressedMessageAgain()
+        {
+            m_main.setShowPopup(MessageBoxWrapper.c_removeGameButtonClickMsgBox, false);
+            Assert.False(m_main.shouldShowPopUp(MessageBoxWrapper.c_removeGameButtonClickMsgBox));
+
+            MessageBoxWrapper.resetAllMessageBoxes();
+
+            Assert.True(m_main.shouldShowPopUp(MessageBoxWrapper.c_removeGameButtonClickMsgBox));
+        }
+
+        [Fact]
+        public void DriverPowerStateChangesReachTheWindow()
+        {
+            ManualResetEventSlim powerOff = new ManualResetEventSlim();
+            int frontUpdates = 0;
+            Main.setCallBacks((title, text) => { }, msg => { }, () => { },
+                states =>
+                {
+                    if (states.ContainsKey(Main.c_GpuPower) && !(bool)states[Main.c_GpuPower]) powerOff.Set();
+                    if (states.ContainsKey(Main.c_virtuEnabled)) Interlocked.Increment(ref frontUpdates);
+                },
+                (texts, buttons) => { throw new InvalidOperationException(texts.Text); }, key => key);
+            PowerRegMonitor.StartMonitoringPowerState();
+
+            using (RegistryKey driverKey = Registry.LocalMachine.CreateSubKey(GeneralData.c_gpuPower_RegPath))
+            {
+                driverKey.SetValue("GPM_State", 0, RegistryValueKind.DWord);
+            }
+
+            Assert.True(powerOff.Wait(5000));
+            Assert.False(m_main.getPowerStatus());
+
+            // the driver's key also reaches RegWatcher, which re-reads the license and saves the
+            // settings: wait for that before the next test reloads them
+            int updatesBefore = frontUpdates;
+            using (RegistryKey driverKey = Registry.LocalMachine.CreateSubKey(GeneralData.c_gpuPower_RegPath))
+            {
+                driverKey.DeleteValue("GPM_State");
+            }
+            TestEnvironment.WaitFor(() => frontUpdates > updatesBefore, 5000);
+            Thread.Sleep(500);
         }
     }
 }

@@ -259,7 +259,7 @@ namespace MVPControlPanel20
                     _mainWindow.SetConnectivityArrows();
                 }
 
-                RaisePropertyChanged("btnONOFFIsChecked");
+                RaisePropertyChanged("BtnONOFFIsChecked");
             }
         }
 

@@ -97,7 +97,7 @@ namespace MVPControlPanel20
                 {
                     _main.setVV(value);
                 }
-                RaisePropertyChanged("btnVSIsEnabled");
+                RaisePropertyChanged("btnVVIsEnabled");
             }
         }
 

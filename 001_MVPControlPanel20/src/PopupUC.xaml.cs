@@ -4,9 +4,9 @@ using System.Windows.Controls;
 namespace MVPControlPanel20
 {
     /// <summary>
-    /// Interaction logic for PopUpUC.xaml
+    /// Interaction logic for PopupUC.xaml
     /// </summary>
-    public partial class PopUpUC : UserControl
+    public partial class PopUpUC2 : UserControl
     {
         #region dependency properties
 
@@ -16,16 +16,16 @@ namespace MVPControlPanel20
         /// default value, so the TextBlocks keep their XAML content until the first change.
         /// </summary>
         public static readonly DependencyProperty TitleProperty =
-            DependencyProperty.Register("Title", typeof(string), typeof(PopUpUC), new PropertyMetadata("", new PropertyChangedCallback(changeTitle)));
+            DependencyProperty.Register("Title", typeof(string), typeof(PopUpUC2), new PropertyMetadata("", new PropertyChangedCallback(changeTitle)));
 
         public static readonly DependencyProperty TextProperty =
-            DependencyProperty.Register("Text", typeof(string), typeof(PopUpUC), new PropertyMetadata("", new PropertyChangedCallback(changeText)));
+            DependencyProperty.Register("Text", typeof(string), typeof(PopUpUC2), new PropertyMetadata("", new PropertyChangedCallback(changeText)));
 
         #endregion dependency properties
 
         #region Constructors
 
-        public PopUpUC()
+        public PopUpUC2()
         {
             InitializeComponent();
         }
@@ -51,11 +51,11 @@ namespace MVPControlPanel20
         #region private static methods
 
         /// <summary>
-        /// The property is registered with PopUpUC as owner, so the source is always a PopUpUC.
+        /// The property is registered with PopUpUC2 as owner, so the source is always a PopUpUC2.
         /// </summary>
         private static void changeText(DependencyObject source, DependencyPropertyChangedEventArgs e)
         {
-            (source as PopUpUC).UpdateText((string)e.NewValue);
+            (source as PopUpUC2).UpdateText((string)e.NewValue);
         }
 
         #endregion private static methods
@@ -67,7 +67,7 @@ namespace MVPControlPanel20
 
         private static void changeTitle(DependencyObject source, DependencyPropertyChangedEventArgs e)
         {
-            (source as PopUpUC).UpdateTitle((string)e.NewValue);
+            (source as PopUpUC2).UpdateTitle((string)e.NewValue);
         }
 
         private void UpdateTitle(string p)

@@ -3,6 +3,7 @@ using System;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using common;
+using Custom_enums = common.Custom_enums;
 using GuiLogic;
 using MessageBox = System.Windows.Forms.MessageBox;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;

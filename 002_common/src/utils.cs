@@ -224,6 +224,17 @@ namespace common
         }
 
         /// <summary>
+        /// True when Windows has a program registered to open mailto: links.
+        /// </summary>
+        public static bool CheckDefaultMailClient()
+        {
+            using (RegistryKey command = Registry.ClassesRoot.OpenSubKey(@"mailto\shell\open\command"))
+            {
+                return command != null && !string.IsNullOrEmpty(command.GetValue("") as string);
+            }
+        }
+
+        /// <summary>
         /// True when the program was started with the "hide" argument (also as /hide or -hide).
         /// </summary>
         public static bool hasHideInCmdParam()

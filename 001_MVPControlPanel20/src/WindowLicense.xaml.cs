@@ -1,21 +1,10 @@
 namespace MVPControlPanel20 {
     
-    public class WindowLicense : System.Windows.Window, System.Windows.Markup.IComponentConnector {
+    public partial class WindowLicense : System.Windows.Window {
 
         public const int SUCCESS = 0;
 
         private GuiLogic.Main _main;
-
-
-        internal System.Windows.Controls.Grid licenseGrid;
-
-        internal System.Windows.Controls.TextBox txtLicense;
-
-        internal System.Windows.Controls.Button buttonUC1;
-
-        internal System.Windows.Controls.TextBlock workingTextBlock;
-
-        private bool _contentLoaded;
         public WindowLicense() {
             this.InitializeComponent();
             this._main = GuiLogic.Main.Instance;
@@ -110,78 +99,6 @@ namespace MVPControlPanel20 {
                     this.Close();
                     break;
             }
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/MVPControlPanel20;component/windowlicense.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\WindowLicense.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-            
-            #line 11 "..\..\WindowLicense.xaml"
-            ((MVPControlPanel20.WindowLicense)(target)).MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.Window_MouseLeftButtonDown);
-            
-            #line default
-            #line hidden
-            return;
-            case 2:
-            this.licenseGrid = ((System.Windows.Controls.Grid)(target));
-            
-            #line 13 "..\..\WindowLicense.xaml"
-            this.licenseGrid.KeyDown += new System.Windows.Input.KeyEventHandler(this.licenseKeyDown);
-            
-            #line default
-            #line hidden
-            return;
-            case 3:
-            
-            #line 25 "..\..\WindowLicense.xaml"
-            ((System.Windows.Controls.Image)(target)).MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.Image_MouseLeftButtonDown_1);
-            
-            #line default
-            #line hidden
-            return;
-            case 4:
-            this.txtLicense = ((System.Windows.Controls.TextBox)(target));
-            
-            #line 37 "..\..\WindowLicense.xaml"
-            this.txtLicense.TextChanged += new System.Windows.Controls.TextChangedEventHandler(this.txtLicense_TextChanged);
-            
-            #line default
-            #line hidden
-            return;
-            case 5:
-            this.buttonUC1 = ((System.Windows.Controls.Button)(target));
-            
-            #line 39 "..\..\WindowLicense.xaml"
-            this.buttonUC1.Click += new System.Windows.RoutedEventHandler(this.buttonUC1_Click);
-            
-            #line default
-            #line hidden
-            return;
-            case 6:
-            this.workingTextBlock = ((System.Windows.Controls.TextBlock)(target));
-            return;
-            }
-            this._contentLoaded = true;
         }
     }
 }
