@@ -141,20 +141,22 @@ namespace common
         }
 
         [DllImport(c_servicesDll, EntryPoint = "GetPromotionMsg")]
-        private static extern void GetPromotionMsgInternal(string language, StringBuilder title,
-            StringBuilder text, StringBuilder balloonText, int size);
+        private static extern void GetPromotionMsgInternal(string language, StringBuilder imageUrl, StringBuilder clickUrl,
+            StringBuilder balloonText, StringBuilder height, StringBuilder width, int size);
 
         /// <summary>
-        /// Returns the title, the text and the balloon text of the current promotion; all three
-        /// are empty when there is none.
+        /// The current promotion: its image address, the address a click opens, the balloon text
+        /// and the image's height and width. The first two are empty when there is none.
         /// </summary>
         public static string[] GetPromotionMsg(string language)
         {
-            StringBuilder title = new StringBuilder(c_textBufferSize);
-            StringBuilder text = new StringBuilder(c_textBufferSize);
-            StringBuilder balloonText = new StringBuilder(c_textBufferSize);
-            GetPromotionMsgInternal(language, title, text, balloonText, c_textBufferSize);
-            return new string[] { title.ToString(), text.ToString(), balloonText.ToString() };
+            StringBuilder[] fields = new StringBuilder[5];
+            for (int i = 0; i < fields.Length; i++)
+            {
+                fields[i] = new StringBuilder(c_textBufferSize);
+            }
+            GetPromotionMsgInternal(language, fields[0], fields[1], fields[2], fields[3], fields[4], c_textBufferSize);
+            return Array.ConvertAll(fields, field => field.ToString());
         }
     }
 }

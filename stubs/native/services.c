@@ -3,8 +3,8 @@
  * for running under Mono on Linux; common.dll.config maps the DLL name to this library. It answers
  * as a machine with two GPUs (the integrated one presenting) and an unactivated product: license
  * status "not activated", no licensed features, ShouldBelrirelRun false, every activation refused
- * with an error code and text, 0 days left and no promotion. Returned strings are malloc'ed, as
- * Mono's marshaller frees them.
+ * with an error code and text, 0 days left and no promotion (all its fields empty). Returned
+ * strings are malloc'ed, as Mono's marshaller frees them.
  */
 #include <stdlib.h>
 #include <string.h>
@@ -98,10 +98,13 @@ void getCurrentLicenseDisplayText(int status, char *text, int textSize, char *to
     fill(toolTip, toolTipSize, status == LS_ACTIVATED ? "" : "Click on \"Activate\" to acquire a license");
 }
 
-void GetPromotionMsg(const char *language, char *title, char *text, char *balloonText, int size)
+void GetPromotionMsg(const char *language, char *imageUrl, char *clickUrl, char *balloonText,
+                     char *height, char *width, int size)
 {
     (void)language;
-    fill(title, size, "");
-    fill(text, size, "");
+    fill(imageUrl, size, "");
+    fill(clickUrl, size, "");
     fill(balloonText, size, "");
+    fill(height, size, "");
+    fill(width, size, "");
 }
