@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using common;
 using GuiLogic;
@@ -26,6 +27,7 @@ namespace Tests
 
         public void Dispose()
         {
+            TestEnvironment.KillUpdaters();
             TestEnvironment.ReinstallDefaults();
         }
 
@@ -87,9 +89,8 @@ namespace Tests
                 PartialUpdateChecker.setNextTimeToCheckForUpdate(0);
                 using (Process updater = TestEnvironment.StartUpdater("mvp"))
                 {
-                    bool rescheduled = TestEnvironment.WaitFor(() => NextCheckInHours() > 24);
-                    updater.Kill();
-                    Assert.True(rescheduled);
+                    Assert.True(TestEnvironment.WaitFor(() => NextCheckInHours() > 24));
+                    Thread.Sleep(1000); // lets the updater finish writing the registry before it is killed
                 }
                 Assert.Equal(0, server.RequestCount);
             }
@@ -97,38 +98,41 @@ namespace Tests
         }
 
         [Fact]
-        public void ControlPanelStartsTheUpdaterAndReportsItsDownloadNoInternetOrPartialSuccess()
+        public void ControlPanelDownloadsAPartialUpdateThatTheUpdaterItStartsRestartsItFor()
         {
             Main main = TestEnvironment.StartMain();
             Main.DownloadCompletionStatusEnum? reported = null;
             int lastPercent = 0;
-            main.setCallBacksSwDownload((text, percent) => lastPercent = percent, () => reported = main.SwUpdateDownloadStatus);
-            main.StartUpdateDownload(null);
-            Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.UpdaterProcesses().Length > 0));
-            TestEnvironment.KillUpdaters();
-            Assert.True(TestEnvironment.WaitFor(() => reported != null));
-            Assert.Equal(Main.DownloadCompletionStatusEnum.NoInternetConnection, reported);
-
             utils.setRegistryBoolean(GeneralData.c_restartGui, false);
+            utils.setRegistryBoolean(GeneralData.c_openPanel, true);
+            // a check is due, so the updater the panel starts writes its next check at once and
+            // so notices the restart request the download leaves
+            PartialUpdateChecker.setNextTimeToCheckForUpdate(0);
             using (new UpdateServer())
             {
-                reported = null;
                 main.setCallBacksSwDownload((text, percent) => lastPercent = percent, () => reported = main.SwUpdateDownloadStatus);
                 main.StartUpdateDownload(null);
-                TestEnvironment.KillUpdaters();
                 Assert.True(TestEnvironment.WaitFor(() => reported != null));
             }
 
             Assert.Equal(Main.DownloadCompletionStatusEnum.PartialSuccess, reported);
             Assert.Equal(100, lastPercent);
-            Assert.True(utils.getRegistryBoolean(GeneralData.c_restartGui));
             Assert.Contains("racer.exe", File.ReadAllText(Path.Combine(m_machineDirectory, GeneralData.c_defaultLucidloaderIni)));
             Assert.True(File.Exists(Path.Combine(m_machineDirectory, "backup", GeneralData.c_defaultLucidloaderIni)));
-            utils.setRegistryBoolean(GeneralData.c_restartGui, false);
+            // the updater the panel started takes the restart request and ends
+            Assert.True(TestEnvironment.WaitFor(() => !utils.getRegistryBoolean(GeneralData.c_openPanel) &&
+                !utils.getRegistryBoolean(GeneralData.c_restartGui) && TestEnvironment.UpdaterProcesses().Length == 0, 30000));
+
+            reported = null;
+            main.setCallBacksSwDownload((text, percent) => lastPercent = percent, () => reported = main.SwUpdateDownloadStatus);
+            main.StartUpdateDownload(null);
+            Assert.True(TestEnvironment.WaitFor(() => reported != null));
+            Assert.Equal(Main.DownloadCompletionStatusEnum.NoInternetConnection, reported);
+            Thread.Sleep(3000); // lets the updater started again finish its start before it is killed
         }
 
         [Fact]
-        public void RestartRequestRestartsTheParentProcessOnce()
+        public void RestartRequestIsTakenOnceAndRestartsTheParentProcess()
         {
             string parentCopy = Path.Combine(TestEnvironment.Root, "mvpguistandin");
             File.Copy("/bin/sleep", parentCopy, true);
@@ -136,7 +140,7 @@ namespace Tests
             using (Process parent = TestEnvironment.Start(parentCopy, "600"))
             using (Process updater = TestEnvironment.StartUpdater("mvp 2 mvpguistandin"))
             {
-                System.Threading.Thread.Sleep(3000);
+                Thread.Sleep(3000);
                 utils.setRestartGuiRegKey();
 
                 Assert.True(updater.WaitForExit(20000));
@@ -149,7 +153,7 @@ namespace Tests
         private static double NextCheckInHours()
         {
             string next = utils.getRegistryString(PartialUpdateChecker.c_timeToCheckUpdate_RegKey);
-            return (DateTime.ParseExact(next, PartialUpdateChecker.c_dateTimeFormat, CultureInfo.InvariantCulture) - DateTime.Now).TotalHours;
+            return (next == null) ? 0 : (DateTime.ParseExact(next, PartialUpdateChecker.c_dateTimeFormat, CultureInfo.InvariantCulture) - DateTime.Now).TotalHours;
         }
     }
 }

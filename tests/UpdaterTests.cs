@@ -8,11 +8,16 @@ using Xunit;
 
 namespace Tests
 {
-    public class UpdaterTests
+    public class UpdaterTests : IDisposable
     {
         public UpdaterTests()
         {
             TestEnvironment.EnsureInstalled();
+        }
+
+        public void Dispose()
+        {
+            TestEnvironment.KillUpdaters();
         }
 
         [Fact]
