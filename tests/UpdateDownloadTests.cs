@@ -132,7 +132,7 @@ namespace Tests
         }
 
         [Fact]
-        public void RestartRequestIsTakenOnceAndRestartsTheParentProcess()
+        public void RestartRequestIsTakenOnceAndEndsTheParentProcess()
         {
             string parentCopy = Path.Combine(TestEnvironment.Root, "mvpguistandin");
             File.Copy("/bin/sleep", parentCopy, true);
