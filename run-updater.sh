@@ -21,7 +21,8 @@ printf '<values>\n<value name="UpdateServerUrl"\ntype="string">http://127.0.0.1:
 
 if [ "${UPDATE_SERVER:-on}" != "off" ]; then
     python3 -m http.server --bind 127.0.0.1 --directory "$root/stubs/update-server" "$port" >"$run/update-server.log" 2>&1 &
-    trap 'kill $!' EXIT
+    server=$!
+    trap 'kill $server 2>/dev/null' EXIT
 fi
 
 display=()
