@@ -165,6 +165,15 @@ namespace Tests
             return condition();
         }
 
+        /// <summary>
+        /// Hours until the updater's next scheduled check; 0 while none is stored.
+        /// </summary>
+        public static double HoursToNextCheck()
+        {
+            string next = utils.getRegistryString(PartialUpdateChecker.c_timeToCheckUpdate_RegKey);
+            return (next == null) ? 0 : (DateTime.ParseExact(next, GeneralData.c_dateTimeFormat, System.Globalization.CultureInfo.InvariantCulture) - DateTime.Now).TotalHours;
+        }
+
         public static int Run(string program, string arguments)
         {
             using (Process process = Start(program, arguments))

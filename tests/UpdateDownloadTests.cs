@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -89,7 +88,7 @@ namespace Tests
                 PartialUpdateChecker.setNextTimeToCheckForUpdate(0);
                 using (Process updater = TestEnvironment.StartUpdater("mvp"))
                 {
-                    Assert.True(TestEnvironment.WaitFor(() => NextCheckInHours() > 24));
+                    Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.HoursToNextCheck() > 24));
                     Thread.Sleep(1000); // lets the updater finish writing the registry before it is killed
                 }
                 Assert.Equal(0, server.RequestCount);
@@ -148,12 +147,6 @@ namespace Tests
             }
             Assert.False(utils.getRegistryBoolean(GeneralData.c_restartGui));
             Assert.False(utils.getRegistryBoolean(GeneralData.c_openPanel));
-        }
-
-        private static double NextCheckInHours()
-        {
-            string next = utils.getRegistryString(PartialUpdateChecker.c_timeToCheckUpdate_RegKey);
-            return (next == null) ? 0 : (DateTime.ParseExact(next, PartialUpdateChecker.c_dateTimeFormat, CultureInfo.InvariantCulture) - DateTime.Now).TotalHours;
         }
     }
 }

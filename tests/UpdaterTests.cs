@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Globalization;
 using System.Threading;
 using common;
 using Microsoft.Win32;
@@ -81,8 +80,7 @@ namespace Tests
                     for (int i = 0; i < 300; i++)
                     {
                         Thread.Sleep(100);
-                        string next = utils.getRegistryString(PartialUpdateChecker.c_timeToCheckUpdate_RegKey);
-                        double hours = (next == null) ? 0 : (DateTime.ParseExact(next, PartialUpdateChecker.c_dateTimeFormat, CultureInfo.InvariantCulture) - DateTime.Now).TotalHours;
+                        double hours = TestEnvironment.HoursToNextCheck();
                         if (hours > 0.5)
                         {
                             Assert.False(PartialUpdateChecker.getCheckUpdateNowKey());

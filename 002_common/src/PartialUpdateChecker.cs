@@ -33,7 +33,6 @@ namespace common
             public List<UpdateFile> Files { get; set; }
         }
 
-        public const string c_dateTimeFormat = "dd'/'MM'/'yyyy  HH':'mm':'ss";
         public const string c_defaultServerAddress = "http://www.vendor.example/";
         public const string c_updateDocumentPathFormat = "virtu-version/{0}_update.json";
         public const string c_updateServerUrl_RegKey = "UpdateServerUrl";
@@ -102,10 +101,10 @@ namespace common
             string stored = utils.getRegistryString(c_timeToCheckUpdate_RegKey);
             if (stored == null)
             {
-                stored = DateTime.Now.ToString(c_dateTimeFormat, CultureInfo.InvariantCulture);
+                stored = DateTime.Now.ToString(GeneralData.c_dateTimeFormat, CultureInfo.InvariantCulture);
                 utils.setRegistryString(c_timeToCheckUpdate_RegKey, stored);
             }
-            DateTime timeToCheckUpdate = DateTime.ParseExact(stored, c_dateTimeFormat, CultureInfo.InvariantCulture);
+            DateTime timeToCheckUpdate = DateTime.ParseExact(stored, GeneralData.c_dateTimeFormat, CultureInfo.InvariantCulture);
 
             double dif = 1;
             if (timeToCheckUpdate > DateTime.Now)
@@ -118,7 +117,7 @@ namespace common
 
         public static void setNextTimeToCheckForUpdate(double msNextTime)
         {
-            string date = DateTime.Now.AddSeconds(msNextTime / 1000).ToString(c_dateTimeFormat, CultureInfo.InvariantCulture);
+            string date = DateTime.Now.AddSeconds(msNextTime / 1000).ToString(GeneralData.c_dateTimeFormat, CultureInfo.InvariantCulture);
             utils.setRegistryString(c_timeToCheckUpdate_RegKey, date);
             Logger.Instance.write("setting next time to : " + date);
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Timers;
 
@@ -47,9 +46,7 @@ namespace common
                 // closes the running active period so TAT holds it
                 SfiCounterUtils.updateActiveTimeRegKeys(false);
             }
-            bool hasLicense = NativeMethods.GetLicenseStatus(null) == Custom_enums.ELicenseStatus.e_ls_activated;
-            bool sent = NativeMethods.SendInfo(utils.getUserInfoStringEnc(new List<object> {
-                NativeMethods.GUI_getBulkNum(), utils.parseBool(hasLicense), SfiCounterUtils.getTotalActiveTimeSecs() }));
+            bool sent = utils.SetInfo(NativeMethods.GetLicenseStatus(null) == Custom_enums.ELicenseStatus.e_ls_activated);
             if (sent)
             {
                 SfiCounterUtils.setInfoSent();

@@ -201,7 +201,7 @@ namespace common
 
         public static bool getNeverCheckForUpdate()
         {
-            return getRegistryBoolean(GeneralData.c_neverCheckForUpdates);
+            return PartialUpdateChecker.getNeverCheckForUpdates();
         }
 
         /// <summary>
@@ -326,11 +326,13 @@ namespace common
         }
 
         /// <summary>
-        /// Sends the user info with the license state through the driver's services.
+        /// Sends the user info with the license state and the active time so far through the
+        /// driver's services.
         /// </summary>
         public static bool SetInfo(bool hasLicense)
         {
-            return NativeMethods.SendInfo(getUserInfoStringEnc(new List<object> { NativeMethods.GUI_getBulkNum(), parseBool(hasLicense) }));
+            return NativeMethods.SendInfo(getUserInfoStringEnc(new List<object> {
+                NativeMethods.GUI_getBulkNum(), parseBool(hasLicense), SfiCounterUtils.getTotalActiveTimeSecs() }));
         }
 
         public static bool LicenseDisabled()
