@@ -1,8 +1,7 @@
 // Stand-in for the third-party RegistryMonitor class (a wrapper of Windows'
 // RegNotifyChangeKeyValue), compiled into common. Mono has no registry change notification, so
-// this one polls the key: it reads the key's value names and values (and, with the Key filter,
-// its subkey names) a few times a second and raises RegChanged when they differ from the last
-// reading. A change made by another process is seen because each poll opens the key anew.
+// this one polls the key: it reads the key's value names and values a few times a second and
+// raises RegChanged when they differ from the last reading. A change made by another process is seen because each poll opens the key anew.
 using System;
 using System.IO;
 using System.Linq;
@@ -11,7 +10,7 @@ using Microsoft.Win32;
 
 namespace common
 {
-    public class RegistryMonitor : IDisposable
+    public class RegistryMonitor
     {
         private const int c_pollIntervalMs = 250;
 
@@ -29,12 +28,6 @@ namespace common
         {
             m_hive = hive;
             m_subKey = subKey;
-            RegChangeNotifyFilter = RegChangeNotifyFilter.Key | RegChangeNotifyFilter.Value;
-        }
-
-        public bool IsMonitoring
-        {
-            get { return m_thread != null; }
         }
 
         public void Start()
@@ -53,11 +46,6 @@ namespace common
         {
             m_stopping = true;
             m_thread = null;
-        }
-
-        public void Dispose()
-        {
-            Stop();
         }
 
         private void Poll(string last)
@@ -90,7 +78,7 @@ namespace common
         }
 
         /// <summary>
-        /// One text holding what the filter watches; a missing key reads as empty.
+        /// One text holding the key's values; a missing key reads as empty.
         /// </summary>
         private string ReadKey()
         {
@@ -100,16 +88,7 @@ namespace common
                 {
                     return "";
                 }
-                string text = "";
-                if ((RegChangeNotifyFilter & RegChangeNotifyFilter.Value) != 0)
-                {
-                    text += string.Join("\n", key.GetValueNames().OrderBy(n => n).Select(n => n + "=" + key.GetValue(n)));
-                }
-                if ((RegChangeNotifyFilter & RegChangeNotifyFilter.Key) != 0)
-                {
-                    text += "\n[" + string.Join("\n", key.GetSubKeyNames().OrderBy(n => n)) + "]";
-                }
-                return text;
+                return string.Join("\n", key.GetValueNames().OrderBy(n => n).Select(n => n + "=" + key.GetValue(n)));
             }
         }
     }

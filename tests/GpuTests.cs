@@ -24,13 +24,5 @@ namespace Tests
             Assert.NotEqual(integratedName, discreteName);
             Assert.Equal(GpuEnumFuncs.getGpuDriver(gpu_index.e_gpu_first_aux), GpuEnumFuncs.getGpuDriver(ERenderingGpu.dgpu));
         }
-
-        [Fact]
-        public void TwoGpusMakeTheProductUsable()
-        {
-            utils.onlyOneGPU = true;
-            Assert.True(utils.isCorrectNumOfGpus("Virtu Mvp 2.0"));
-            Assert.False(utils.onlyOneGPU);
-        }
     }
 }

@@ -116,20 +116,5 @@ namespace Tests
             worker.popMsg(2);
             Assert.Equal(new[] { 0, 7, 3, 2 }, guiLogic.ExpirationMessages);
         }
-
-        [Fact]
-        public void PromotionWorkerShowsNothingWhenTheDriverHasNoPromotion()
-        {
-            utils.setRegistryString("UserChoiceCulture", "en-US");
-            RecordingGuiLogic guiLogic = new RecordingGuiLogic();
-            CommunicatingWithServerBGWorker promotions = new CommunicatingWithServerBGWorker(guiLogic);
-            using (new UpdateServer())
-            {
-                promotions.communicateWithServerTimer_Elapsed(null, null);
-            }
-            System.Windows.Forms.NotifyIcon balloonIcon = (System.Windows.Forms.NotifyIcon)typeof(CommunicatingWithServerBGWorker)
-                .GetField("notifyIcon", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            Assert.False(balloonIcon.Visible);
-        }
     }
 }

@@ -235,11 +235,11 @@ namespace common
         }
 
         /// <summary>
-        /// True when the program was started with the "hide" argument (also as /hide or -hide).
+        /// True when the program was started with the "hide" argument.
         /// </summary>
         public static bool hasHideInCmdParam()
         {
-            return Environment.GetCommandLineArgs().Skip(1).Any(arg => arg.TrimStart('/', '-').Equals("hide", StringComparison.OrdinalIgnoreCase));
+            return Environment.GetCommandLineArgs().Skip(1).Any(arg => arg == "hide");
         }
 
         /// <summary>

@@ -32,15 +32,10 @@ namespace GuiLogic
 
         private static void DriverKeyChanged()
         {
-            GuiLogicInterface guiLogic = GuiLogicInstance;
-            if (guiLogic == null)
-            {
-                return;
-            }
-            guiLogic.handleRenderingOnGpuChanged();
+            GuiLogicInstance.handleRenderingOnGpuChanged();
             utils.isCorrectNumOfGpus(ConfigData.s_GuiName);
-            guiLogic.updateGPUs();
-            guiLogic.handleLicenseChangeEvent();
+            GuiLogicInstance.updateGPUs();
+            GuiLogicInstance.handleLicenseChangeEvent();
         }
     }
 }

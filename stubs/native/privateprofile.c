@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Windows kernel32 private-profile (INI file) API, for running under Mono on
- * Linux. It implements the five W functions common.IniFile declares, on UTF-16 strings, with the
+ * Linux. It implements the three W functions common.IniFile calls, on UTF-16 strings, with the
  * Windows behaviour IniFile relies on: a null key lists the section's keys, a null section lists
  * the sections (each null-terminated, the list ended by a second null), a null value deletes a key,
  * a null key deletes a section, names compare case-insensitively and the file is created on the
@@ -247,9 +247,9 @@ static int copy_string(wchar16 *buf, uint32_t size, const wchar16 *s, size_t n)
 }
 
 /* appends one string of a double-null ended list; returns 0 once the buffer is full */
-static int copy_list_item(wchar16 *buf, uint32_t size, size_t *pos, const wchar16 *a, const wchar16 *b)
+static int copy_list_item(wchar16 *buf, uint32_t size, size_t *pos, const wchar16 *a)
 {
-    size_t na = wlen(a), nb = b ? wlen(b) : 0, need = na + (b ? nb + 1 : 0) + 1;
+    size_t na = wlen(a), need = na + 1;
     if (*pos + need + 1 > size) {
         buf[size - 2] = 0;
         buf[size - 1] = 0;
@@ -257,10 +257,6 @@ static int copy_list_item(wchar16 *buf, uint32_t size, size_t *pos, const wchar1
         return 0;
     }
     memcpy(buf + *pos, a, na * sizeof(wchar16));
-    if (b) {
-        buf[*pos + na] = '=';
-        memcpy(buf + *pos + na + 1, b, nb * sizeof(wchar16));
-    }
     *pos += need;
     buf[*pos - 1] = 0;
     buf[*pos] = 0;
@@ -277,12 +273,12 @@ int GetPrivateProfileStringW(const wchar16 *appName, const wchar16 *keyName, con
     int result;
     buf[0] = buf[1] = 0;
     if (!appName) {
-        for (int s = 0; s < ini.count && copy_list_item(buf, size, &pos, ini.sections[s].name, NULL); s++) {}
+        for (int s = 0; s < ini.count && copy_list_item(buf, size, &pos, ini.sections[s].name); s++) {}
         result = (int)pos;
     } else if (!keyName) {
         section *sec = find_section(&ini, appName);
         for (int e = 0; sec && e < sec->count; e++) {
-            if (sec->entries[e].key && !copy_list_item(buf, size, &pos, sec->entries[e].key, NULL)) break;
+            if (sec->entries[e].key && !copy_list_item(buf, size, &pos, sec->entries[e].key)) break;
         }
         result = (int)pos;
     } else {
@@ -304,32 +300,6 @@ int GetPrivateProfileStringW(const wchar16 *appName, const wchar16 *keyName, con
 int GetPrivateProfileSectionNamesW(wchar16 *buf, uint32_t size, const wchar16 *fileName)
 {
     return GetPrivateProfileStringW(NULL, NULL, NULL, buf, size, fileName);
-}
-
-int GetPrivateProfileSectionW(const wchar16 *appName, wchar16 *buf, uint32_t size, const wchar16 *fileName)
-{
-    if (!buf || size < 2) return 0;
-    inifile ini;
-    load(fileName, &ini);
-    size_t pos = 0;
-    buf[0] = buf[1] = 0;
-    section *sec = find_section(&ini, appName);
-    for (int e = 0; sec && e < sec->count; e++) {
-        const entry *en = &sec->entries[e];
-        if (!copy_list_item(buf, size, &pos, en->key ? en->key : en->value, en->key ? en->value : NULL)) break;
-    }
-    release(&ini);
-    return (int)pos;
-}
-
-int GetPrivateProfileIntW(const wchar16 *appName, const wchar16 *keyName, int defaultValue, const wchar16 *fileName)
-{
-    wchar16 buf[64];
-    if (GetPrivateProfileStringW(appName, keyName, NULL, buf, 64, fileName) == 0) return defaultValue;
-    int sign = 1, value = 0, i = 0;
-    if (buf[0] == '-' || buf[0] == '+') sign = (buf[i++] == '-') ? -1 : 1;
-    for (; buf[i] >= '0' && buf[i] <= '9'; i++) value = value * 10 + (buf[i] - '0');
-    return sign * value;
 }
 
 int WritePrivateProfileStringW(const wchar16 *appName, const wchar16 *keyName, const wchar16 *value,
