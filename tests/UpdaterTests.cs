@@ -38,6 +38,7 @@ namespace Tests
             }
             PartialUpdateChecker.getServerUrl("mvp");
             Assert.Equal(PartialUpdateChecker.EShouldUpdate.ConnectionError, PartialUpdateChecker.checkForUpdate());
+            Assert.Equal(VersionUpdateChecker.EShouldUpdate.e_su_error, VersionUpdateChecker.checkForUpdate(UpdateServer.UnreachableAddress()));
         }
 
         [Fact]
@@ -47,6 +48,8 @@ namespace Tests
             {
                 Assert.InRange(HoursToNextCheckAfterCheckNow("mvp", server.Address), 23.9, 24.1);
                 Assert.InRange(HoursToNextCheckAfterCheckNow("virtu", server.Address), 7 * 24 - 0.1, 7 * 24 + 0.1);
+                // a check asked for now runs even while the scheduled one is days away
+                Assert.InRange(HoursToNextCheckAfterCheckNow("mvp", server.Address, 10 * 24), 23.9, 24.1);
             }
             Assert.InRange(HoursToNextCheckAfterCheckNow("mvp", UpdateServer.UnreachableAddress()), 0.9, 1.1);
         }
@@ -62,16 +65,21 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs "VeltaLin.exe product checknow" against the server with no check scheduled yet and
-        /// returns how far ahead it schedules the next check once the requested one is done.
+        /// Runs "VeltaLin.exe product checknow" against the server with no check scheduled yet (or
+        /// one scheduled hoursAhead) and returns how far ahead it schedules the next check once the
+        /// requested one is done.
         /// </summary>
-        private static double HoursToNextCheckAfterCheckNow(string product, string serverAddress)
+        private static double HoursToNextCheckAfterCheckNow(string product, string serverAddress, int hoursAhead = 0)
         {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(GeneralData.c_BelrirelDriver_RegPath))
             {
                 key.DeleteValue(PartialUpdateChecker.c_timeToCheckUpdate_RegKey, false);
                 key.SetValue(PartialUpdateChecker.c_updateServerUrl_RegKey, serverAddress);
                 key.SetValue(GeneralData.c_restartGui, utils.parseBool(false));
+            }
+            if (hoursAhead > 0)
+            {
+                PartialUpdateChecker.setNextTimeToCheckForUpdate(hoursAhead * 3600000.0);
             }
             using (Process updater = TestEnvironment.StartUpdater(product + " checknow"))
             {
@@ -81,7 +89,7 @@ namespace Tests
                     {
                         Thread.Sleep(100);
                         double hours = TestEnvironment.HoursToNextCheck();
-                        if (hours > 0.5)
+                        if (hours > 0.5 && hours < 8 * 24)
                         {
                             Assert.False(PartialUpdateChecker.getCheckUpdateNowKey());
                             return hours;

@@ -40,9 +40,10 @@ namespace VeltaLin
             if(shouldCheckForUpdates()) // check updates.
             {
                 // A wait of more than one second means the timer fired early or was restarted from
-                // elsewhere, so this run reports no update needed and skips the server.
+                // elsewhere, so this run reports no update needed and skips the server, unless the
+                // check-now key asks for a check at once.
                 int nextUpdateCheckTimeSecs = (int)PartialUpdateChecker.getNextTimeToCheckForUpdateInSecs();
-                if ( nextUpdateCheckTimeSecs>1)
+                if ( nextUpdateCheckTimeSecs>1 && !PartialUpdateChecker.getCheckUpdateNowKey())
                 {
                     e.Result = PartialUpdateChecker.EShouldUpdate.NoNeedToUpdate;
                     return;

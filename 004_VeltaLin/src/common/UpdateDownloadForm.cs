@@ -59,7 +59,11 @@ namespace common
 
             dlProgressBar.Value = e.ProgressPercentage;
             int progressValue = (int)(((double)dlProgressBar.Value / (double)dlProgressBar.Maximum) * 100);
-            dlProgressBar.CreateGraphics().DrawString(progressValue.ToString() + "%", new Font("Arial", (float)8.75, FontStyle.Regular), Brushes.Black, new PointF(dlProgressBar.Width / 2 - 10, dlProgressBar.Height / 2 - 7));
+            using (Graphics progressGraphics = dlProgressBar.CreateGraphics())
+            using (Font progressFont = new Font("Arial", (float)8.75, FontStyle.Regular))
+            {
+                progressGraphics.DrawString(progressValue.ToString() + "%", progressFont, Brushes.Black, new PointF(dlProgressBar.Width / 2 - 10, dlProgressBar.Height / 2 - 7));
+            }
         }
 
         void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
@@ -113,7 +117,11 @@ namespace common
             numberOfFilesInDownload = 0;
             currentNumOfDownloadedFiles = 0;
             webClient = new WebClient();
-            handleUpdate();
+            if (!handleUpdate())
+            {
+                statusaLabel.Text = "Download error occured";
+                statusaLabel.Visible = true;
+            }
         }
 
         private void CloseButton_Click(object sender, EventArgs e)
@@ -262,10 +270,14 @@ namespace common
                     prepareTargetDirectory(fileTempDirectory);
                 }
 
-                downloadFile(PartialUpdateChecker.s_lastFileList[0]);
+                if (!downloadFile(PartialUpdateChecker.s_lastFileList[0]))
+                {
+                    return false;
+                }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Instance.write("handleUpdate failed. ex.msg=" + ex.Message);
                 return false;
             }
             return true;
@@ -286,15 +298,20 @@ namespace common
                 switch (updateFile.SaveInRootFolder)
                 {
                     case UpdateFile.ERootFolder.localBelrirelUser:
-                        baseDownloadPath = Path.Combine(GeneralData.m_synozoUserProfileDirectory, updateFile.SaveInRelativePath);
+                        baseDownloadPath = UpdateFile.GetFullPath(updateFile.SaveInRootFolder, updateFile.SaveInRelativePath);
                         break;
                     case UpdateFile.ERootFolder.temp:
                         fileTempDirectory = Path.Combine(Path.GetTempPath(), "belrirelSoftwareUpdate");
-                        baseDownloadPath = Path.Combine(fileTempDirectory, updateFile.SaveInRelativePath);
+                        baseDownloadPath = UpdateFile.GetFullPath(updateFile.SaveInRootFolder, Path.Combine("belrirelSoftwareUpdate", updateFile.SaveInRelativePath));
                         break;
                     default:
                         Logger.Instance.write("unknown root folder");
                         return false;
+                }
+                // GetFullPath gives null for a relative path that leaves its root folder.
+                if (baseDownloadPath == null)
+                {
+                    return false;
                 }
                 prepareTargetDirectory(baseDownloadPath);
             }

@@ -118,7 +118,7 @@ namespace common
         {
             HttpClient httpClient = new HttpClient();
 
-            string checkedUpdateValue = "";
+            string checkedUpdateValue = null;
             if (-1 != httpClient.doRequest(serverUrl))
             {
                 checkedUpdateValue = httpClient.getResponseString();
