@@ -74,6 +74,8 @@ namespace Tests
             GameItem info;
             m_main.getGameInfoByFriendlyName(media.FriendlyName, out info);
             Assert.Equal(Main.EGameError.OK, m_main.editGame(null, info));
+            // a rename in case only keeps the GPU and HP chosen with it
+            Assert.Equal(Main.EGameError.OK, m_main.editGame(Listed("Half-Life 2"), Game("HL2.exe", "Half-Life 2", ERenderMode.e_rm_iGpu, true)));
 
             m_main.loadConfigurationFiles();
 
@@ -84,6 +86,8 @@ namespace Tests
             Assert.True(edited.IsHPOn);
             Assert.True(edited.IsGameActive);
             Assert.False(Listed("Media Player").IsGameActive);
+            Assert.Equal(ERenderMode.e_rm_iGpu, Listed("Half-Life 2").RenderMode);
+            Assert.True(Listed("Half-Life 2").IsHPOn);
         }
 
         [Fact]

@@ -110,6 +110,8 @@ namespace Tests
             using (new UpdateServer())
             {
                 main.setCallBacksSwDownload((text, percent) => lastPercent = percent, () => reported = main.SwUpdateDownloadStatus);
+                // a cancel asked for earlier does not stop the next download after its first file
+                main.SwUpdateDownloadStatus = Main.DownloadCompletionStatusEnum.CancelCompleted;
                 main.StartUpdateDownload(null);
                 Assert.True(TestEnvironment.WaitFor(() => reported != null));
             }

@@ -80,7 +80,7 @@ namespace GuiLogic
                         m_downloadCompleteFunc();
                     }
                 }
-                postDownload(common.PartialUpdateChecker.s_lastFileList[m_currentNumOfDownloadedFiles]);
+                postDownload(common.PartialUpdateChecker.s_lastFileList[m_numberOfFilesInDownload - 1]);
             }
             else
             {
@@ -186,6 +186,8 @@ namespace GuiLogic
             }
 
             m_numberOfFilesInDownload = common.PartialUpdateChecker.s_lastFileList.Count;
+            m_currentNumOfDownloadedFiles = 0;
+            m_downloadCancelled = false;
 
             try
             {
@@ -195,7 +197,10 @@ namespace GuiLogic
                     prepareTargetDirectory(m_fileTempDirectory);
                 }
 
-                downloadFile(common.PartialUpdateChecker.s_lastFileList[0]);
+                if (!downloadFile(common.PartialUpdateChecker.s_lastFileList[0]))
+                {
+                    return false;
+                }
             }
             catch (Exception)
             {
@@ -218,15 +223,20 @@ namespace GuiLogic
                 switch ((common.UpdateFile.ERootFolder)updateFile.SaveInRootFolder)
                 {
                     case common.UpdateFile.ERootFolder.e_positivePath:
-                        localDirPath = Path.Combine(common.GeneralData.m_synozoUserProfileDirectory, updateFile.SaveInRelativePath);
+                        localDirPath = common.UpdateFile.GetFullPath(updateFile.SaveInRootFolder, updateFile.SaveInRelativePath);
                         break;
                     case common.UpdateFile.ERootFolder.e_tempDir:
                         m_fileTempDirectory = Path.Combine(Path.GetTempPath(), "belrirelSoftwareUpdate");
-                        localDirPath = Path.Combine(m_fileTempDirectory, updateFile.SaveInRelativePath);
+                        localDirPath = common.UpdateFile.GetFullPath(updateFile.SaveInRootFolder, Path.Combine("belrirelSoftwareUpdate", updateFile.SaveInRelativePath));
                         break;
                     default:
                         common.Logger.Instance.write("unknown root folder");
                         return false;
+                }
+                // GetFullPath gives null for a relative path that leaves its root folder.
+                if (localDirPath == null)
+                {
+                    return false;
                 }
 
                 prepareTargetDirectory(localDirPath);

@@ -821,14 +821,15 @@ namespace GuiLogic
                 string currentActive = gameToUpdate.IsGameActive ? "1" : "0";
                 ConfigData.changeTreeViewByExactName(gameToUpdate.ExactName, null, "active", currentActive);
                 string currentGpu = null;
-                // Auto mode is stored as "I", because only dGPU maps to "D".
-                if (gameToUpdate.RenderMode == ERenderMode.e_rm_dGpu)
+                // Auto mode is stored as "D", the default rendering GPU, because only iGPU maps to
+                // "I" (as in addGame).
+                if (gameToUpdate.RenderMode == ERenderMode.e_rm_iGpu)
                 {
-                    currentGpu = "D";
+                    currentGpu = "I";
                 }
                 else
                 {
-                    currentGpu = "I";
+                    currentGpu = "D";
                 }
                 ConfigData.changeTreeViewByExactName(gameToUpdate.ExactName, null, "render_on_gpu", currentGpu);
                 string enableHP = gameToUpdate.IsHPOn ? "1" : "0";
@@ -992,6 +993,12 @@ namespace GuiLogic
                     newGameInfo.FriendlyName.ToLowerInvariant() != oldGameInfo.FriendlyName.ToLowerInvariant())
                 {
                     ret = checkIfNamesExist(true, newGameInfo);
+                    // A new friendly name that any game already has belongs to another game.
+                    if (ret == EGameError.e_ge_successfull && newGameInfo.FriendlyName.ToLowerInvariant() != oldGameInfo.FriendlyName.ToLowerInvariant() &&
+                        _gamesItems.Any(x => x.FriendlyName.ToLowerInvariant() == newGameInfo.FriendlyName.ToLowerInvariant()))
+                    {
+                        ret = EGameError.e_ge_friendlyNameAlreadyExists;
+                    }
                     if (ret == EGameError.e_ge_successfull)
                     {
                         newGameInfo.IsGameActive = oldGameInfo.IsGameActive;
@@ -1028,6 +1035,8 @@ namespace GuiLogic
                 { //oldGameInfo has different case. should be stored as new
                     oldGameInfo.ExactName = newGameInfo.ExactName;
                     oldGameInfo.FriendlyName = newGameInfo.FriendlyName;
+                    oldGameInfo.RenderMode = newGameInfo.RenderMode;
+                    oldGameInfo.IsHPOn = newGameInfo.IsHPOn;
                     newGameInfo = oldGameInfo;
                 }
             }
@@ -1935,7 +1944,11 @@ namespace GuiLogic
                         m_versionUpdater.m_downloadCompleteFunc();
                         break;
                     default:
-                        m_versionUpdater.handleUpdate();
+                        if (!m_versionUpdater.handleUpdate())
+                        {
+                            Instance.SwUpdateDownloadStatus = DownloadCompletionStatusEnum.e_downloadError;
+                            m_versionUpdater.m_downloadCompleteFunc();
+                        }
                         break;
 
             }
