@@ -420,7 +420,13 @@ namespace MVPControlPanel20
         {
             // The icon is cleared first, so a failure below leaves no icon and is logged after the
             // catch. In design mode the method returns from inside the try, which skips that log.
+            // The cleared icon is disposed, so its handle is not held until finalization.
+            System.Drawing.Icon previousIcon = _ni.Icon;
             _ni.Icon = null;
+            if (previousIcon != null)
+            {
+                previousIcon.Dispose();
+            }
             try
             {
                 if (IsDesignMode) return;
@@ -1280,8 +1286,9 @@ namespace MVPControlPanel20
             
             cb.SelectedItem = null;
             cb.Items.Refresh();
-            cb.SelectedIndex = 0;
-            ((ApplicationViewModel)DataContext).applicationsViewModel.CurrentGameItem = gamesList[0]; //some hack...
+            // The selection made before the refresh is kept while the list still has that row.
+            cb.SelectedIndex = (index > 0 && index < gamesList.Count) ? index : 0;
+            ((ApplicationViewModel)DataContext).applicationsViewModel.CurrentGameItem = gamesList[cb.SelectedIndex]; //some hack...
             ((ApplicationViewModel)DataContext).applicationsViewModel.CurrentGameItem.IsGameSelected = true;
 
         }

@@ -5,8 +5,8 @@ namespace MVPControlPanel20
 {
     /// <summary>
     /// Supports two forms: a parameterless action with an optional predicate, or an
-    /// Action&lt;object&gt;. Execute picks by argument: non-null goes to _action, null goes to
-    /// _execute. Callers must pass the argument form that matches the constructor used.
+    /// Action&lt;object&gt;. Execute calls the one the constructor set, with or without an
+    /// argument.
     /// </summary>
     internal class RelayCommand : ICommand
     {
@@ -80,7 +80,7 @@ namespace MVPControlPanel20
 
         public void Execute(object parameter)
         {
-            if (parameter != null)
+            if (_action != null)
             {
                 _action(parameter);
             }

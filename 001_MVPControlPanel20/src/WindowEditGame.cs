@@ -93,25 +93,21 @@ namespace MVPControlPanel20
             newItem.ExactName = this.txtFileName.Text;
             newItem.FriendlyName = this.txtFriendlyName.Text;
             newItem.IsHPOn = this.ckbHP.IsChecked == true;
-            // itemToEdit and GameItemLocal are the same object. The render mode below is written
-            // to it before editGame runs, whatever the result. Name and HP flag are copied to it
-            // only on OK.
+            // itemToEdit and GameItemLocal are the same object. Name, render mode and HP flag are
+            // copied to it only on OK.
             GameItem itemToEdit = this.GameItemLocal;
 
             if (this.rbDmode.IsChecked == true)
             {
                 newItem.RenderMode = ERenderMode.DISCRETE_MODE;
-                GameItemLocal.RenderMode = ERenderMode.DISCRETE_MODE;
             }
             else if (this.rbImode.IsChecked == true)
             {
                 newItem.RenderMode = ERenderMode.INTEGRATED_MODE;
-                GameItemLocal.RenderMode = ERenderMode.INTEGRATED_MODE;
             }
             else
             {
                 newItem.RenderMode = ERenderMode.ERenderModeDefault;
-                GameItemLocal.RenderMode = ERenderMode.ERenderModeDefault;
             }
 
             Main.EGameError val = Main.Instance.editGame(itemToEdit, newItem);
@@ -123,6 +119,7 @@ namespace MVPControlPanel20
                 GameItemLocal.ExactName = this.txtFileName.Text;
                 GameItemLocal.FriendlyName = this.txtFriendlyName.Text;
                 GameItemLocal.IsHPOn = this.ckbHP.IsChecked == true;
+                GameItemLocal.RenderMode = newItem.RenderMode;
 
                 ((ApplicationViewModel)this.DataContext).applicationsViewModel.CurrentGameItem = GameItemLocal;
                 Close();

@@ -57,8 +57,7 @@ namespace MVPControlPanel20 {
         }
         
         private void textBoxFirstName_KeyDown(object sender, System.Windows.Input.KeyEventArgs e) {
-            if (("" != this.FirstName.Text) && ("" != this.LastName.Text) && ("" != this.Email.Text))
-                btnSend.IsEnabled = true;           
+            btnSend.IsEnabled = ("" != this.FirstName.Text) && ("" != this.LastName.Text) && ("" != this.Email.Text);
 
             switch (e.Key)
             {
@@ -72,13 +71,11 @@ namespace MVPControlPanel20 {
         }
         
         private void textBoxFirstName_Leave(object sender, System.EventArgs e) {
-            if (("" != this.FirstName.Text) && ("" != this.LastName.Text) && ("" != this.Email.Text))
-                btnSend.IsEnabled = true;
+            btnSend.IsEnabled = ("" != this.FirstName.Text) && ("" != this.LastName.Text) && ("" != this.Email.Text);
         }
 
         private void textBoxLastName_KeyDown(object sender, System.Windows.Input.KeyEventArgs e) {
-            if (("" != this.FirstName.Text) && ("" != this.LastName.Text) && ("" != this.Email.Text))
-                btnSend.IsEnabled = true;
+            btnSend.IsEnabled = ("" != this.FirstName.Text) && ("" != this.LastName.Text) && ("" != this.Email.Text);
             switch (e.Key)
             {
                 case System.Windows.Input.Key.Escape:
@@ -91,13 +88,11 @@ namespace MVPControlPanel20 {
         }
         
         private void textBoxLastName_Leave(object sender, System.EventArgs e) {
-            if (("" != this.FirstName.Text) && ("" != this.LastName.Text) && ("" != this.Email.Text))
-                btnSend.IsEnabled = true;
+            btnSend.IsEnabled = ("" != this.FirstName.Text) && ("" != this.LastName.Text) && ("" != this.Email.Text);
         }
 
         private void textBoxEmail_KeyDown(object sender, System.Windows.Input.KeyEventArgs e) {
-            if (("" != this.FirstName.Text) && ("" != this.LastName.Text) && ("" != this.Email.Text))
-                btnSend.IsEnabled = true;
+            btnSend.IsEnabled = ("" != this.FirstName.Text) && ("" != this.LastName.Text) && ("" != this.Email.Text);
             switch (e.Key)
             {
                 case System.Windows.Input.Key.Escape:
@@ -110,8 +105,7 @@ namespace MVPControlPanel20 {
         }
         
         private void textBoxEmail_Leave(object sender, System.EventArgs e) {
-            if (("" != this.FirstName.Text) && ("" != this.LastName.Text) && ("" != this.Email.Text))
-                btnSend.IsEnabled = true;
+            btnSend.IsEnabled = ("" != this.FirstName.Text) && ("" != this.LastName.Text) && ("" != this.Email.Text);
         }
 
         private void btnSend_SetTooltip()
@@ -167,8 +161,10 @@ namespace MVPControlPanel20 {
 
                     this.Close();
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
+                    common.Logger.Instance.write("starting the support mail failed: " + ex.Message);
+                    MainWindow.showMessageBox(ex.Message, (string)this.FindResource("GENERAL_EXCEPTION"), System.Windows.Forms.MessageBoxButtons.OK, this);
                     return;
                 }
             }

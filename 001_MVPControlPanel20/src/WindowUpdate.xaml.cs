@@ -135,6 +135,11 @@ namespace MVPControlPanel20
             // checking keeps ticks from overlapping, and it is restarted only at the end.
             progressTimer.Stop();
             progressTimer.Enabled = false;
+            // A tick that runs after onDownloadComplete stopped the timer must not start it again.
+            if (m_downloadState == EDownloadState.e_download_completed)
+            {
+                return;
+            }
 
             if (m_previousProgressBarValue == m_currentProgressBarValue)
             {
@@ -216,15 +221,13 @@ namespace MVPControlPanel20
                 // Full Update
                 case Main.DownloadCompletionStatusEnum.Success:
                     statusTextBox.Text = (string)FindResource("FULL_UPDATE_DOWNLOAD_COMPLETE_SUCCESS");
-                    System.Threading.Thread.Sleep(3000);
-                    closeWindow();
+                    closeWindowAfterMessage();
                     break;
 
                 // Partial Update
                 case Main.DownloadCompletionStatusEnum.PartialSuccess:
                     statusTextBox.Text = (string)FindResource("PARTIAL_UPDATE_DOWNLOAD_COMPLETE_SUCCESS");
-                    System.Threading.Thread.Sleep(3000);
-                    closeWindow();
+                    closeWindowAfterMessage();
                     break;
 
                 // No update has happened
@@ -292,12 +295,29 @@ namespace MVPControlPanel20
             Close();
         }
 
+        /// <summary>
+        /// Closes the window three seconds later without blocking the UI thread, so the message
+        /// shows meanwhile. A window already closed by then is left as it is.
+        /// </summary>
+        private void closeWindowAfterMessage()
+        {
+            System.Threading.Tasks.Task.Delay(3000).ContinueWith(t => Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (IsLoaded)
+                {
+                    closeWindow();
+                }
+            })));
+        }
+
         private void WindowUpdateKeyDown(object sender, KeyEventArgs e)
         {
             // WPF reports Alt+F4 as Key.System, with F4 in SystemKey.
             if ((Keyboard.Modifiers == (ModifierKeys.Alt)) && (e.SystemKey == Key.F4))
             {
                 handleDownloadCancel();
+                // Handled, so the system does not close the window while a download runs.
+                e.Handled = true;
             }
         }
 
