@@ -219,11 +219,13 @@ namespace common
         }
 
         /// <summary>
-        /// Hides the icon and passes the stored promotion array to the GUI logic.
+        /// Hides the icon, detaches the balloon's handlers as a close does, and passes the stored
+        /// promotion array to the GUI logic.
         /// </summary>
         private static void promoBalloonTipClicked(object sender, EventArgs e)
         {
             notifyIcon.Visible = false;
+            promoBalloonTipClosed(sender, e);
             s_mainGuiLogicInterface.presentPromotionMsg(promoMsg);
         }
 

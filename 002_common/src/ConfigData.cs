@@ -101,10 +101,10 @@ namespace common
 
             // Deleting the local files leaves only the defaults copied back below.
             File.Delete(GeneralData.m_synozoUserProfileDirectory + @"\localLucidloader.ini");
-            belrirelLoaderMutex.ReleaseMutex();
             File.Delete(GeneralData.m_synozoUserProfileDirectory + @"\localUserSettings.xml");
             copyFileFromBackup("defaultUserSettings.xml");
             copyFileFromBackup("defaultLucidloader.ini");
+            belrirelLoaderMutex.ReleaseMutex();
         }
 
         //////////////////////////////////////////////////////////////////////////
@@ -277,8 +277,8 @@ namespace common
                 // exits, so the loop only ends on a clean load.
                 try
                 {
-                    TreeNode victimNode = getVictimNode();
                     belrirelLoaderMutex.WaitOne();
+                    TreeNode victimNode = getVictimNode();
 
                     IConfigFile belrirelLoaderFile = GetConfigFile();
                     string[] iniSectionNames = belrirelLoaderFile.GetSectionNames();
@@ -395,7 +395,12 @@ namespace common
                 }
                 catch (Exception e)
                 {
+                    // The mutex is taken first in the try, so it is held whenever this runs.
+                    belrirelLoaderMutex.ReleaseMutex();
                     HandleCorruptFile(e.Message, @"defaultLucidloader.ini");
+                    // The tree holds the replaced local XML and the values added before the
+                    // failure, so it is loaded again from the restored files.
+                    LoadDataFromXml();
                 }
             }
             // Same as for the XML: the stamp marks the state just loaded as current.
@@ -934,6 +939,11 @@ namespace common
                     // they win over the common values.
                     attributesNode = attributesNode.Nodes[RenderingOnGpu];
                 }
+                else
+                {
+                    // An unknown GPU has no mode node; the game node itself was read above.
+                    attributesNode = null;
+                }
                 if (null != attributesNode)
                 {
                     foreach (TreeNode attribNode in attributesNode.Nodes)
@@ -1141,7 +1151,8 @@ namespace common
             else
             {
                 changeTreeViewByExactName(gameExactName, null, c_renderOnGpu, mode);
-                changeTreeViewByExactName(gameExactName, null, c_active, "1");
+                changeTreeViewByExactName(gameExactName, null, c_active, active);
+                changeTreeViewByExactName(gameExactName, null, c_useHyperformanceForThisGame, hyperformanceEnable);
                 changeTreeViewByExactName(gameExactName, null, c_friendlyName, gameFriendlyName);
             }
             return isNewNode;

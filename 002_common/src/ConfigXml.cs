@@ -56,8 +56,9 @@ namespace common
 
         /// <summary>
         /// Maps each child's trimmed name to its node. Repeated names throw ExceptionDuplicateNode,
-        /// except "__text", where the first node is kept. When allXmlNodesSet is given, every name
-        /// seen is added to it. A null or childless node gives an empty dictionary.
+        /// except the '#'-named text and comment nodes, where the first node is kept. When
+        /// allXmlNodesSet is given, every name seen is added to it. A null or childless node gives
+        /// an empty dictionary.
         /// </summary>
         public static Dictionary<string, XmlNode> CreateXmlNodeChildsDictionary(XmlNode xmlNode, HashSet<string> allXmlNodesSet = null)
         {
@@ -78,7 +79,7 @@ namespace common
                     }
                     else
                     {
-                        if (trimName != "__text")
+                        if (!trimName.StartsWith("#"))
                         {
                             throw new ExceptionDuplicateNode("Duplicate entry in xml file. node name: " + trimName);
                         }

@@ -18,8 +18,11 @@ namespace common
                      procStartInfo.UseShellExecute = false;
                      procStartInfo.CreateNoWindow = true;
 
-                     Process proc = new Process {StartInfo = procStartInfo};
-                     proc.Start();
+                     // Disposing the Process object leaves the started command running.
+                     using (Process proc = new Process {StartInfo = procStartInfo})
+                     {
+                         proc.Start();
+                     }
                  }
                  catch (Exception)
                  {
@@ -28,14 +31,13 @@ namespace common
 
              public  static void  removeContextMenu()
             {
-                // Runs regsvr32 silently with no /u switch, which registers the DLL, despite the
-                // method's name.
-                ExecuteCommandSync("regsvr32.exe /s VirtuContextMenuHandler.dll");
+                // Runs regsvr32 silently with /u, which unregisters the DLL.
+                ExecuteCommandSync("regsvr32.exe /s /u VirtuContextMenuHandler.dll");
             }
             public static void addContextMenu()
             {
-                // Passes /u, which unregisters the DLL, despite the method's name.
-                ExecuteCommandSync("regsvr32.exe /s /u VirtuContextMenuHandler.dll");
+                // Runs regsvr32 silently with no /u switch, which registers the DLL.
+                ExecuteCommandSync("regsvr32.exe /s VirtuContextMenuHandler.dll");
             }
 
 

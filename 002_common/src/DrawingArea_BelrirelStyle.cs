@@ -109,7 +109,7 @@ public class DrawingArea_BelrirelStyle : Panel {
 
     //--------------------------------------------------------------
     public static void DrawText(Graphics graphics, string text, string fontFamily, float fontSize, FontStyle style, Brush color, Point position) {
-        // A new Font is built on each call and is not disposed.
+        // A new Font is built on each call and disposed at its end.
         Font f = new Font(fontFamily, fontSize, style);
         SizeF size = graphics.MeasureString(text, f);
         // Sizes are rounded up, so a measured width of 40.2 becomes a 41-pixel box and the text is
@@ -121,6 +121,7 @@ public class DrawingArea_BelrirelStyle : Panel {
         Rectangle rect = new Rectangle(position, s);
         
         graphics.DrawString(text, f, color, rect);
+        f.Dispose();
     }
     #endregion
 }

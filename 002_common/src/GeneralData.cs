@@ -66,12 +66,11 @@ namespace common
 
             // The cast throws if the value is stored with a non-string registry type.
             m_installDirectory      = (String)regKey.GetValue(c_registryValueForInstallDir);
+            regKey.Close();
             if (m_installDirectory == null)
             {
                 throw new Exception("Cannot find correct Registry entry.");
             }
-            // Not reached if the value is missing, so the key is left unclosed on that path.
-            regKey.Close();
 
             // The check is on "x86" but the cut removes four characters, assuming a backslash
             // before it. For example, "C:\App\x86" becomes "C:\App".

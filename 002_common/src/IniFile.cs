@@ -38,7 +38,8 @@ namespace common
             if (sectionName == null) throw new ArgumentNullException("sectionName");
 
             string[] keyNames;
-            IntPtr ptr = Marshal.AllocCoTaskMem(c_bufferSize);
+            // The size passed to the API counts UTF-16 characters, the allocation counts bytes.
+            IntPtr ptr = Marshal.AllocCoTaskMem(c_bufferSize * sizeof(char));
             try
             {
                 // A null key name makes the API list every key name in the section, separated by
@@ -58,7 +59,8 @@ namespace common
         public string[] GetSectionNames()
         {
             string[] sectionNames;
-            IntPtr ptr = Marshal.AllocCoTaskMem(c_bufferSize);
+            // The size passed to the API counts UTF-16 characters, the allocation counts bytes.
+            IntPtr ptr = Marshal.AllocCoTaskMem(c_bufferSize * sizeof(char));
             try
             {
                 int valLength = NativeMethods.GetPrivateProfileSectionNamesW(ptr, c_bufferSize, m_fullPathAndName);

@@ -50,14 +50,16 @@ namespace common
 
         public static E Read<E>(System.Net.HttpWebRequest wr)
         {
-            // Non-success HTTP status codes throw WebException here. The response itself is not
-            // disposed, only the reader.
-            System.Net.HttpWebResponse resp = (System.Net.HttpWebResponse)wr.GetResponse();
-
-            Stream respStream = resp.GetResponseStream();
-            StreamReader streamReader = new StreamReader(respStream, System.Text.Encoding.GetEncoding("utf-8"));
-            string json = streamReader.ReadToEnd();
-            streamReader.Close();
+            // Non-success HTTP status codes throw WebException here. The response is disposed
+            // even when reading it fails.
+            string json;
+            using (System.Net.HttpWebResponse resp = (System.Net.HttpWebResponse)wr.GetResponse())
+            {
+                Stream respStream = resp.GetResponseStream();
+                StreamReader streamReader = new StreamReader(respStream, System.Text.Encoding.GetEncoding("utf-8"));
+                json = streamReader.ReadToEnd();
+                streamReader.Close();
+            }
 
             JavaScriptSerializer js = new JavaScriptSerializer();
             E deserialized = js.Deserialize<E>(json);

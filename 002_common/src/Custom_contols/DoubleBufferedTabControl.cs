@@ -33,10 +33,10 @@ namespace common.Custom_contols {
 
             //retrive actual size area
             Rectangle clipRect = pevent.ClipRectangle;
-            // Relies on OnResize having created the buffer; the Graphics made here is never
-            // disposed.
+            // Relies on OnResize having created the buffer.
             Graphics g = Graphics.FromImage(buffer); //create a new graphics handle that draws on the buffer.
             g.Clear(SystemColors.Control); //clear the background of the control.
+            g.Dispose();
 
             //draw the control on the buffer
             if (clipRect.Width > 0 && clipRect.Height > 0) { //stops any memory errors
@@ -63,7 +63,11 @@ namespace common.Custom_contols {
             if (this.Width == 0)
                 this.Width += 1;
 
-            // A new bitmap is made on every resize and the old one is not disposed.
+            // A new bitmap is made on every resize; the old one is disposed.
+            if (buffer != null)
+            {
+                buffer.Dispose();
+            }
             buffer = new Bitmap(this.Width, this.Height);
         }
 

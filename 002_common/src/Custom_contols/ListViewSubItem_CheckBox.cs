@@ -17,7 +17,7 @@ namespace common.Custom_contols {
 
         //--------------------------------------------------------------
         public ListViewSubItem_CheckBox(string name, bool initialState) {
-            // The name argument is not used.
+            this.Name = name;
             m_isChecked = initialState;
         }
 
@@ -35,9 +35,11 @@ namespace common.Custom_contols {
             int x = subItemRect.X + (this.Bounds.Width - ListViewSubItem_CheckBox.imageWidth) / 2;
             int y = subItemRect.Y + (this.Bounds.Height - ListViewSubItem_CheckBox.imageHeight) / 2;
             
-            // The background is filled first so the glyph does not draw over stale pixels; the
-            // brush is not disposed.
-            g.FillRectangle(new SolidBrush(bgColor), Bounds);
+            // The background is filled first so the glyph does not draw over stale pixels.
+            using (SolidBrush bgBrush = new SolidBrush(bgColor))
+            {
+                g.FillRectangle(bgBrush, Bounds);
+            }
             // Draw the check box.
             CheckBoxRenderer.DrawCheckBox(g, new Point(x, y), boxState);
         }

@@ -30,7 +30,10 @@ namespace common.Custom_contols {
             int y = subItemRect.Y + (this.Bounds.Height - ListViewSubItem_RadioButton.imageHeight) / 2;
 
             // Changing Checked does not repaint by itself; the owner has to redraw the cell.
-            g.FillRectangle(new SolidBrush(bgColor), Bounds);
+            using (SolidBrush bgBrush = new SolidBrush(bgColor))
+            {
+                g.FillRectangle(bgBrush, Bounds);
+            }
             RadioButtonRenderer.DrawRadioButton(g, new Point(x, y), buttonState);
         }
 

@@ -186,11 +186,13 @@ namespace common.Custom_contols
             {
                 SolidBrush solidBrush = new SolidBrush((this.Enabled) ? selectedColor : selectedColorDisabled);
                 e.Graphics.FillRectangle(solidBrush, e.Bounds);
+                solidBrush.Dispose();
             }
             else if (!this.Enabled)
             {
                 SolidBrush solidBrush = new SolidBrush(Color.LightGray);
                 e.Graphics.FillRectangle(solidBrush, e.Bounds);
+                solidBrush.Dispose();
             }
         }
 
@@ -419,12 +421,15 @@ namespace common.Custom_contols
         }
 
         /// <summary>
-        /// Returns the index of the matched item.
+        /// Returns the index of the matched item, -1 when no row has the name.
         /// </summary>
         public int UpdateItem(string oldName, bool newChecked, string newName, string newMode, bool newIsHyperformanceChecked)
         {
             int index = IndexOf(oldName);
-            UpdateItem(Items[index], newChecked, newName, newMode, newIsHyperformanceChecked);
+            if (-1 != index)
+            {
+                UpdateItem(Items[index], newChecked, newName, newMode, newIsHyperformanceChecked);
+            }
             return index;
         }
 
