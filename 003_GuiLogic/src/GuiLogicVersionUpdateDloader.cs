@@ -227,7 +227,7 @@ namespace GuiLogic
                         break;
                     case common.UpdateFile.ERootFolder.e_tempDir:
                         m_fileTempDirectory = Path.Combine(Path.GetTempPath(), "belrirelSoftwareUpdate");
-                        localDirPath = common.UpdateFile.GetFullPath(updateFile.SaveInRootFolder, Path.Combine("belrirelSoftwareUpdate", updateFile.SaveInRelativePath));
+                        localDirPath = common.UpdateFile.GetFullPath(updateFile.SaveInRootFolder, Path.Combine(common.GeneralData.c_softwareUpdateDirectory, updateFile.SaveInRelativePath));
                         break;
                     default:
                         common.Logger.Instance.write("unknown root folder");

@@ -993,12 +993,6 @@ namespace GuiLogic
                     newGameInfo.FriendlyName.ToLowerInvariant() != oldGameInfo.FriendlyName.ToLowerInvariant())
                 {
                     ret = checkIfNamesExist(true, newGameInfo);
-                    // A new friendly name that any game already has belongs to another game.
-                    if (ret == EGameError.e_ge_successfull && newGameInfo.FriendlyName.ToLowerInvariant() != oldGameInfo.FriendlyName.ToLowerInvariant() &&
-                        _gamesItems.Any(x => x.FriendlyName.ToLowerInvariant() == newGameInfo.FriendlyName.ToLowerInvariant()))
-                    {
-                        ret = EGameError.e_ge_friendlyNameAlreadyExists;
-                    }
                     if (ret == EGameError.e_ge_successfull)
                     {
                         newGameInfo.IsGameActive = oldGameInfo.IsGameActive;
@@ -1008,6 +1002,11 @@ namespace GuiLogic
                             if (!utils.validateFriendlyName(newGameInfo.FriendlyName))
                             {
                                 return EGameError.e_ge_friendlyNameIsInvalid;
+                            }
+                            // A new friendly name that any game already has belongs to another game.
+                            if (_gamesItems.Any(x => x.FriendlyName.ToLowerInvariant() == newGameInfo.FriendlyName.ToLowerInvariant()))
+                            {
+                                return EGameError.e_ge_friendlyNameAlreadyExists;
                             }
                             isFriendlyNameChanged = true;
                         }

@@ -302,7 +302,7 @@ namespace common
                         break;
                     case UpdateFile.ERootFolder.temp:
                         fileTempDirectory = Path.Combine(Path.GetTempPath(), "belrirelSoftwareUpdate");
-                        baseDownloadPath = UpdateFile.GetFullPath(updateFile.SaveInRootFolder, Path.Combine("belrirelSoftwareUpdate", updateFile.SaveInRelativePath));
+                        baseDownloadPath = UpdateFile.GetFullPath(updateFile.SaveInRootFolder, Path.Combine(GeneralData.c_softwareUpdateDirectory, updateFile.SaveInRelativePath));
                         break;
                     default:
                         Logger.Instance.write("unknown root folder");
